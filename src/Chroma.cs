@@ -6,5 +6,6 @@ public enum Chroma
     None,
     Quick,
     Heavy,
-    Parry
+    Parry,
+    Void
 }

@@ -69,7 +69,7 @@ public class CrystalControls : PlayerControls
                 {
                     // Counters with a box one unit ahead and one unit up, passing 2 and 3 with the
                     // Parry chroma.
-                    IEnumerable<IDamageable> hit = Attack(transform.position + transform.forward + Vector3.up, new Vector3(2.5f, 3.5f, 3.5f), 2, Chroma.Parry, 3, null);
+                    IEnumerable<IDamageReciever> hit = Attack(transform.position + transform.forward + Vector3.up, new Vector3(2.5f, 3.5f, 3.5f), 2, Chroma.Parry, 3, null);
                     PlayParticlesRPC("ParryBlast", 1);
                 }
                 else if(State.StateName == "BarrierEquipping")
@@ -79,7 +79,7 @@ public class CrystalControls : PlayerControls
                 else if(State.StateName == "Blocking")
                 {
                     PlayParticlesRPC("BarrierBlast", 1);
-                    IEnumerable<IDamageable> hit = Attack(transform.position + transform.forward + Vector3.up, new Vector3(4f, 3.5f, 4f), 3, Chroma.Parry, 5, null);
+                    IEnumerable<IDamageReciever> hit = Attack(transform.position + transform.forward + Vector3.up, new Vector3(4f, 3.5f, 4f), 3, Chroma.Parry, 5, null);
                     foreach(PlayerControls pc in hit.OfType<PlayerControls>())
                     {
                         // Each player caught in the blast is pushed along this fighter's facing.

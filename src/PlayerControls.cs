@@ -146,6 +146,7 @@ public abstract partial class PlayerControls : NetworkBehaviour, IDamageReciever
         /// OnSucceed rewinds both timers for another full run.
         /// </summary>
         public LoopedState(string name, bool actionable, float speed, int duration, string anim) : base(name, actionable, speed, duration, anim, null) { NextState = this; }
+        public LoopedState(string name) : this(name, true, 4, 10, name) { }
 
         public override void OnSucceed(PlayerControls c) { AnimationTime = 0; StateTime = 0; }
     }
@@ -460,7 +461,7 @@ public abstract partial class PlayerControls : NetworkBehaviour, IDamageReciever
             _animator.Load(_animations[animName]);
     }
     [Rpc(SendTo.Everyone)]
-    public void PlayParticlesRPC(string partiName, int limb)
+    public void PlayParticlesRPC(string partiName, int limb = 1)
     {
         // The name is looked up directly, so it must exist in _particles on every peer.
         _animator.Particles(_particles[partiName], limb);
@@ -490,6 +491,19 @@ public abstract partial class PlayerControls : NetworkBehaviour, IDamageReciever
     {
        // Runs the derived special on the server without a chroma argument.
        OnSpecial();
+    }
+
+    [Rpc(SendTo.Server)]
+    private void SendAttackRPC(Chroma chroma) => OnAttack(chroma);
+
+    [Rpc(SendTo.Server)]
+    private void SendAbilityRPC(Chroma chroma) => OnAbility(chroma);
+
+    [Rpc(SendTo.Everyone)]
+    private void ShowChromaRPC(Chroma chroma)
+    {
+        foreach (MeshRenderer mr in _tintedMeshes)
+            mr.material = _chromaMats[chroma];
     }
 
     /// <summary>
