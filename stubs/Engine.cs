@@ -30,7 +30,7 @@ namespace UnityEngine
     public static class Engine
     {
         public const float StepTime = 0.02f;
-        internal static readonly List<GameObject> Live = new();
+        public static readonly List<GameObject> Live = new();
         /// <summary>Every exception a message threw, for the example and the tests to read.</summary>
         public static List<Exception> Errors { get; } = new();
         private static readonly HashSet<Component> _awoken = new(), _enabled = new(), _started = new();
@@ -96,9 +96,12 @@ namespace UnityEngine
         }
 
         /// <summary>Calls Awake, OnEnable and OnDisable for a hierarchy whose active or enabled state changed.</summary>
+        // While a scene is built its objects get no messages: Awake comes once all fields are set.
+        internal static bool Loading;
+
         internal static void Refresh(GameObject go)
         {
-            if (go._asset) return;
+            if (go._asset || Loading) return;
             foreach (Transform child in go.transform._children.ToList()) Refresh(child.gameObject);
             foreach (Component c in go._components.ToList())
             {
@@ -123,7 +126,7 @@ namespace UnityEngine
             if (o is GameObject go)
             {
                 foreach (Transform child in go.transform._children.ToList()) DestroyNow(child.gameObject);
-                foreach (Component c in go._components.ToList()) DestroyNow(c);
+                foreach (Component c in go._components.Where(c => c is not Transform).ToList()) DestroyNow(c);
                 go.transform.parent?._children.Remove(go.transform);
                 go._destroyed = true;
                 Live.Remove(go);

@@ -36,7 +36,10 @@ namespace UnityEngine.SceneManagement
                 throw new ArgumentException($"Scene '{name}' couldn't be loaded because it has not been added to the build settings");
             if (mode == LoadSceneMode.Single) Engine.ClearScene();
             _active = new Scene { name = name };
-            build();
+            Engine.Loading = true;
+            try { build(); }
+            finally { Engine.Loading = false; }
+            foreach (GameObject root in Engine.Live.Where(g => g.transform.parent == null).ToList()) Engine.Refresh(root);
             sceneLoaded?.Invoke(_active, mode);
         }
     }

@@ -1,0 +1,318 @@
+/*
+ * The engine's part for the game: builds what each Unity scene and prefab would hold, out of the
+ * game's own classes with their serialized fields set, and registers the scenes by name. The
+ * input actions are the shared assets that a player's keys raise.
+ */
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using TMPro;
+using Unity.Netcode;
+using Unity.Netcode.Transports.UTP;
+using UnityEngine;
+using Object = UnityEngine.Object;
+using UnityEngine.InputSystem;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+public static class Scenes
+{
+    public const string Boot = "Boot", MainMenu = "MainMenu", Lobby = "Lobby", GameMap = "Arena", PracticeMap = "Practice", Tutorial = "Tutorial";
+    public static readonly Dictionary<string, InputActionReference> Actions = new();
+    private static readonly Dictionary<string, GameObject> _prefabs = new();
+
+    /// <summary>Sets a serialized field (or the backing field of a serialized property) by name.</summary>
+    public static T Set<T>(T target, string field, object value)
+    {
+        for (Type t = target.GetType(); t != null; t = t.BaseType)
+        {
+            FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                ?? t.GetField($"<{field}>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+            if (f != null) { f.SetValue(target, value); return target; }
+        }
+        throw new MissingFieldException(target.GetType().Name, field);
+    }
+
+    private static GameObject Obj(string name, Transform parent = null, bool active = true, params Type[] components)
+    {
+        GameObject go = new(name);
+        if (parent != null) go.transform.SetParent(parent, false);
+        go.SetActive(active);
+        foreach (Type t in components) go.AddComponent(t);
+        return go;
+    }
+
+    private static T Add<T>(string name, Transform parent = null, bool active = true) where T : Component => Obj(name, parent, active, typeof(T)).GetComponent<T>();
+    private static TMP_Text Text(string name, Transform parent, string text = "", bool active = true) { TMP_Text t = Add<TextMeshProUGUI>(name, parent, active); t.text = text; return t; }
+    private static Button Button(string name, Transform parent, Action click, bool active = true) { Button b = Add<Button>(name, parent, active); if (click != null) b.onClick.AddListener(() => click()); return b; }
+
+    private static InputActionReference Action(string name)
+    {
+        if (!Actions.TryGetValue(name, out InputActionReference reference))
+            Actions[name] = reference = new InputActionReference { name = name, action = new InputAction(name) };
+        return reference;
+    }
+
+    private static ChromaSelect<T> Chromas<T>(Func<string, T> make) => new(make("Quick"), make("Heavy"), make("Parry"), make("None"));
+
+    /// <summary>Registers every scene and runs the boot scene, as the player would start the game.</summary>
+    public static void Start()
+    {
+        Engine.Reset();
+        Actions.Clear();
+        _prefabs.Clear();
+        Resources.Root = FindResources();
+        SceneManager.Register(Boot, BuildBoot);
+        SceneManager.Register(MainMenu, BuildMainMenu);
+        SceneManager.Register(Lobby, BuildLobby);
+        SceneManager.Register(GameMap, BuildGameMap);
+        SceneManager.Register(PracticeMap, BuildPractice);
+        SceneManager.Register(Tutorial, BuildTutorial);
+        SceneManager.LoadNow(Boot);
+    }
+
+    private static string FindResources()
+    {
+        for (string dir = AppContext.BaseDirectory; dir != null; dir = System.IO.Path.GetDirectoryName(dir))
+            if (System.IO.Directory.Exists(System.IO.Path.Combine(dir, "example/Assets/Resources")))
+                return System.IO.Path.Combine(dir, "example/Assets/Resources");
+        return "Assets/Resources";
+    }
+
+    private static void BuildBoot()
+    {
+        GameObject network = Obj("NetworkManager", null, true, typeof(UnityTransport), typeof(NetworkManager));
+        Object.DontDestroyOnLoad(network);
+        network.GetComponent<NetworkManager>().NetworkConfig.PlayerPrefab = Spectator();
+        GameObject music = Obj("Music", null, true, typeof(AudioSource), typeof(AudioSource));
+        AudioSource[] sources = music.GetComponents<AudioSource>();
+        Set(Set(Set(music.AddComponent<MusicManager>(), "_currentSource", sources[0]), "_transitionSource", sources[1]), "_transitionSpeed", 0.05f);
+        Object.DontDestroyOnLoad(music);
+        GameObject camera = Obj("Main Camera", null, true, typeof(Camera), typeof(AudioListener));
+        Object.DontDestroyOnLoad(camera);
+        Set(Add<Startup>("Startup"), "_startScene", MainMenu);
+    }
+
+    private static void BuildMainMenu()
+    {
+        MenuManager menu = Add<MenuManager>("Menu");
+        TMP_InputField name = Obj("NameInput", null, true, typeof(Image), typeof(TMP_InputField)).GetComponent<TMP_InputField>();
+        TMP_InputField code = Add<TMP_InputField>("JoinCodeInput");
+        Set(Set(Set(Set(Set(menu, "_nameInput", name), "_joinCodeInput", code), "_errorOutput", Text("ErrorText", null)), "_hostedScene", Lobby), "_tutorialScene", Tutorial);
+        name.onValueChanged.AddListener(menu.OnEnterName);
+        code.onValueChanged.AddListener(_ => menu.OnEnterJoinCode());
+        code.onSubmit.AddListener(_ => menu.OnSubmitJoinCode());
+        Button("Join", null, menu.OnSubmitJoinCode);
+        Button("Host", null, menu.OnStartHosting);
+        Button("Server", null, menu.OnStartServer);
+        Button("Tutorial", null, menu.OnStartTutorial);
+        Settings(null);
+        Set(Add<MusicTrigger>("MenuMusic"), "_triggeredTrack", "Menu");
+    }
+
+    private static void Settings(Transform parent)
+    {
+        Obj("MouseSensitivity", parent, true, typeof(MouseSensitivity)).GetComponent<Slider>().maxValue = 5f;
+        Obj("MusicVolume", parent, true, typeof(MusicVolume));
+    }
+
+    private static readonly string[] _fighters = { "Crystal", "Mystic", "Spark" };
+
+    private static void BuildLobby()
+    {
+        GameObject root = Obj("Lobby", null, true, typeof(NetworkObject));
+        LobbyManager lobby = root.AddComponent<LobbyManager>();
+        Type entryType = typeof(LobbyManager).GetNestedType("LobbyCharacter", BindingFlags.NonPublic);
+        Array entries = Array.CreateInstance(entryType, 4);
+        for (int i = 0; i < 4; i++)
+        {
+            object entry = Activator.CreateInstance(entryType, true);
+            string fighter = i == 0 ? "Auto" : _fighters[i - 1];
+            GameObject preview = new(fighter + "Preview");
+            Text("NameTag", preview.transform);
+            Set(entry, "LobbyPrefab", Engine.MakePrefab(preview));
+            if (i > 0) Set(Set(entry, "CharacterPrefab", Fighter(fighter)), "SelectButton", Button("Pick" + fighter, null, null));
+            entries.SetValue(entry, i);
+        }
+        Set(lobby, "_characters", entries);
+        Set(lobby, "_pedestals", Enumerable.Range(0, 3).Select(i => Obj("Pedestal" + i).transform).ToArray());
+        foreach (string team in new[] { "Black", "White" })
+            Set(lobby, $"_{team.ToLower()}Slots", Enumerable.Range(1, 3).Select(i =>
+            {
+                TeamSlot slot = Add<TeamSlot>(team + i, null, false);
+                Set(slot, "NameText", Text("Name", slot.transform));
+                Set(slot, "_selfDisplay", Text("You", slot.transform, "You").gameObject);
+                Set(slot, "_teammateDisplay", Text("Teammate", slot.transform, "Teammate").gameObject);
+                Set(slot, "_kickButton", Button("Kick" + team + i, slot.transform, () => lobby.KickPlayer(slot)).gameObject);
+                return slot;
+            }).ToArray());
+        Set(lobby, "_startButton", Button("StartRound", null, lobby.EnterRound, false).gameObject);
+        Button("StartPractice", null, lobby.EnterPractice);
+        Button("Leave", null, lobby.LeaveLobby);
+        Set(lobby, "_hostWaitText", Text("HostWait", null, "Start when both teams are ready.", false).gameObject);
+        Set(lobby, "_clientWaitText", Text("ClientWait", null, "Waiting for the host to start.", false).gameObject);
+        GameObject settings = Obj("ServerSettings", null, false);
+        Text("ServerNote", settings.transform, "Dedicated server");
+        Set(lobby, "_serverSettings", settings);
+        Set(Set(lobby, "_gameMap", GameMap), "_practiceMap", PracticeMap);
+        Obj("JoinCode", null, true, typeof(TextMeshProUGUI), typeof(JoinCode));
+        Set(Add<MusicTrigger>("LobbyMusic"), "_triggeredTrack", "Lobby");
+    }
+
+    /// <summary>A fighter prefab: network object, controller, the fighter class with its actions, limbs, meshes, camera target, label and marker.</summary>
+    public static GameObject Fighter(string fighter)
+    {
+        if (_prefabs.TryGetValue(fighter, out GameObject made)) return made;
+        GameObject go = new(fighter, typeof(NetworkObject), typeof(CharacterController));
+        PlayerControls pc = (PlayerControls)go.AddComponent(typeof(PlayerControls).Assembly.GetType(fighter + "Controls"));
+        foreach (string action in new[] { "move", "sprint", "attack", "ability", "special", "quickChroma", "heavyChroma", "parryChroma" })
+            Set(pc, $"_{action}Action", Action(action));
+        Transform[] limbs = Enumerable.Range(0, 11).Select(i => Obj("Limb" + i, go.transform).transform).ToArray();
+        Set(go.GetComponent<AnimLoader>() ?? go.AddComponent<AnimLoader>(), "_limbs", limbs);
+        Set(pc, "_tintedMeshes", new[] { Add<MeshRenderer>("Mesh", limbs[0]) });
+        Set(pc, "_chromaMats", Chromas(c => new Material { name = c }));
+        CameraTarget target = go.AddComponent<CameraTarget>();
+        Set(Set(Set(Set(target, "_deltaAction", Action("look")), "_dirAction", Action("direction")), "_sensitivity", 1f), "_dirSensitivity", 60f);
+        Set(Set(Set(target, "_cameraDist", 6f), "_cameraOffset", 2f), "_vertMinMax", new Vector2(-60, 60));
+        Obj("Label", go.transform, true, typeof(TextMeshPro), typeof(PlayerName));
+        TeamMarker marker = Add<TeamMarker>("Marker", go.transform);
+        Set(Set(Set(marker, "_markerRenderer", marker.gameObject.AddComponent<Image>()), "_screenDist", 1f), "_baseSize", 1f);
+        if (pc is CrystalControls)
+        {
+            Set(pc, "_footCrystals", new[] { Obj("FootCrystalLeft", go.transform, false), Obj("FootCrystalRight", go.transform, false) });
+            Set(Set(Set(Set(pc, "_wall", Wall()), "_footHeight", 0.5f), "_wallRecharge", 0.2f), "_meterSpeed", 0.5f);
+        }
+        if (pc is MysticControls)
+            Set(Set(pc, "_projectiles", Chromas(c => Bolt(c))), "_meterSpeed", 0.5f);
+        return _prefabs[fighter] = Engine.MakePrefab(go);
+    }
+
+    private static GameObject Wall()
+    {
+        GameObject go = new("CrystalWall", typeof(NetworkObject), typeof(BoxCollider));
+        go.GetComponent<BoxCollider>().size = new Vector3(4, 3, 1);
+        CrystalWall wall = go.AddComponent<CrystalWall>();
+        Set(Set(Set(Set(wall, "_health", 3), "_heights", new[] { 1f, 2f, 3f }), "_damaged", Effect("WallDamaged")), "_break", Effect("WallBreak"));
+        return Engine.MakePrefab(go);
+    }
+
+    private static GameObject Bolt(string chroma)
+    {
+        GameObject go = new("Bolt" + chroma, typeof(NetworkObject));
+        Chroma c = Enum.Parse<Chroma>(chroma);
+        MysticBolt bolt = c == Chroma.Heavy ? go.AddComponent<MysticBlast>() : go.AddComponent<MysticBolt>();
+        if (c == Chroma.Heavy) Set(bolt, "_reflecting", Chroma.Parry);
+        Set(Set(Set(Set(bolt, "_radius", 0.5f), "_speed", 20f), "_damage", c == Chroma.Heavy ? 3 : 1), "_chroma", c);
+        Set(Set(Set(Set(bolt, "_stagger", 2), "_lifetime", 2f), "_fadeEffect", Effect("BoltFade")), "_fadeTime", 0.2f);
+        return Engine.MakePrefab(go);
+    }
+
+    private static GameObject Effect(string name) => Engine.MakePrefab(new GameObject(name, typeof(ParticleSystem)));
+
+    /// <summary>The player prefab for a late joiner: a flying camera rig.</summary>
+    private static GameObject Spectator()
+    {
+        GameObject go = new("Spectator", typeof(NetworkObject));
+        CameraTarget target = go.AddComponent<CameraTarget>();
+        Set(Set(Set(Set(target, "_deltaAction", Action("look")), "_dirAction", Action("direction")), "_sensitivity", 1f), "_vertMinMax", new Vector2(-80, 80));
+        SpectatorMovement movement = go.AddComponent<SpectatorMovement>();
+        Set(Set(Set(Set(movement, "_flyAction", Action("fly")), "_speedAction", Action("speed")), "_nextPlayerAction", Action("next")), "_previousPlayerAction", Action("previous"));
+        Set(Set(Set(Set(movement, "_normalSpeed", 5f), "_speedUpMult", 2f), "_viewCamDist", 6f), "_viewCamOffset", 2f);
+        return Engine.MakePrefab(go);
+    }
+
+    private static GameObject Floor(string name, Vector3 position, Vector3 size)
+    {
+        GameObject go = Obj(name);
+        go.transform.position = position;
+        go.AddComponent<BoxCollider>().size = size;
+        return go;
+    }
+
+    private static void BuildGameMap()
+    {
+        Floor("Floor", new Vector3(0, -0.5f, 0), new Vector3(100, 1, 100));
+        Add<DeathPlane>("DeathPlane").transform.position = Vector3.down * 20f;
+        GameObject round = Obj("Round", null, true, typeof(NetworkObject));
+        RoundManager manager = round.AddComponent<RoundManager>();
+        Transform blackBase = Obj("BlackBase").transform, whiteBase = Obj("WhiteBase").transform;
+        blackBase.position = new Vector3(-20, 0, 0);
+        whiteBase.position = new Vector3(20, 0, 0);
+        Set(Set(Set(Set(manager, "_blackBase", blackBase), "_whiteBase", whiteBase), "_victoryCountdown", 5f), "_lobbyScene", Lobby);
+        Set(Set(manager, "_blackPillar", Pillar("BlackPillar", true, new Vector3(-30, 0, 0))), "_whitePillar", Pillar("WhitePillar", false, new Vector3(30, 0, 0)));
+        GameObject victory = Obj("Victory");
+        Set(Set(victory.AddComponent<VictoryDisplay>(), "_winDisplay", Text("WinText", victory.transform)), "_teamDisplay", Text("TeamText", victory.transform));
+        Set(Set(victory.GetComponent<VictoryDisplay>(), "_whiteOutline", new Material { name = "WhiteOutline" }), "_blackOutline", new Material { name = "BlackOutline" });
+        GameObject combat = Obj("CombatDisplay"), pauseMenu = Obj("PauseDisplay", null, false);
+        PauseMenu pause = Add<PauseMenu>("Pause");
+        Set(Set(Set(pause, "_menuAction", Action("menu")), "_combatDisplay", combat), "_menuDisplay", pauseMenu);
+        Button("LeaveRound", pauseMenu.transform, () => NetworkManager.Singleton.Shutdown());
+        Settings(pauseMenu.transform);
+        Set(Add<MusicTrigger>("RoundMusic"), "_triggeredTrack", "Round");
+    }
+
+    private static CapturePillar Pillar(string name, bool black, Vector3 position)
+    {
+        GameObject go = Obj(name, null, true, typeof(NetworkObject));
+        go.transform.position = position;
+        CapturePillar pillar = go.AddComponent<CapturePillar>();
+        Set(Set(Set(Set(pillar, "_cubeCount", 3), "_cubeSize", 1f), "_cubeGravity", 0.05f), "_forBlack", black);
+        Set(pillar, "_cubes", Chromas(c => c == "None" ? null : Cube(c)));
+        return pillar;
+    }
+
+    private static GameObject Cube(string chroma)
+    {
+        if (_prefabs.TryGetValue(chroma + "Cube", out GameObject made)) return made;
+        GameObject go = new(chroma + "Cube", typeof(NetworkObject), typeof(BoxCollider));
+        Type type = typeof(CaptureCube).Assembly.GetType(chroma + "CapCube");
+        Component cube = go.AddComponent(type);
+        Set(Set(cube, "_destroyParticles", Effect(chroma + "CubeBreak")), "_attackSize", new Vector3(4, 2, 4));
+        if (chroma == "Parry") Set(cube, "_counterParticles", Effect("CubeCounter"));
+        else Set(Set(Set(cube, "_pulseParticles", Effect(chroma + "CubePulse")), "_pulseFrames", 100), "_startFrames", 50);
+        return _prefabs[go.name] = Engine.MakePrefab(go);
+    }
+
+    private static void BuildPractice()
+    {
+        Floor("Floor", new Vector3(0, -0.5f, 0), new Vector3(100, 1, 100));
+        Add<DeathPlane>("DeathPlane").transform.position = Vector3.down * 20f;
+        GameObject root = Obj("Practice", null, true, typeof(NetworkObject));
+        PracticeManager practice = root.AddComponent<PracticeManager>();
+        Set(Set(practice, "_spawn", Obj("Spawn").transform), "_lobbyScene", Lobby);
+        Set(practice, "_characters", _fighters.Select(Fighter).ToArray());
+        Set(practice, "_switchButtons", _fighters.Select(f => Button("Switch" + f, null, null)).ToArray());
+        Set(practice, "_returnButton", Button("Return", null, practice.ReturnToLobby, false).gameObject);
+        foreach ((string name, Chroma mode, Chroma destroy, float x) in new[] { ("QuickDummy", Chroma.Quick, Chroma.Heavy, -5f), ("HeavyDummy", Chroma.Heavy, Chroma.Parry, 5f) })
+        {
+            DummyControls controls = Object.Instantiate(Fighter("Dummy"), new Vector3(x, 0, 10), Quaternion.identity).GetComponent<DummyControls>();
+            controls.name = name;
+            Set(Set(Set(Set(controls, "_mode", mode), "_instantDestroy", destroy), "_maxRestFrames", 60), "_maxDrift", 30f);
+        }
+    }
+
+    private static void BuildTutorial()
+    {
+        Floor("Floor", new Vector3(0, -0.5f, 0), new Vector3(200, 1, 200));
+        Add<DeathPlane>("DeathPlane").transform.position = Vector3.down * 20f;
+        GameObject egg = Obj("PlayerEgg", null, true, typeof(NetworkObject));
+        Set(egg.AddComponent<PlayerEgg>(), "_playerSpawned", Fighter("Demo"));
+        float z = 10f;
+        foreach (Chroma chroma in new[] { Chroma.Quick, Chroma.Heavy, Chroma.Parry, Chroma.Void })
+        {
+            GameObject zone = Floor("Unlock" + chroma, new Vector3(0, 1, z), new Vector3(4, 2, 4));
+            zone.GetComponent<BoxCollider>().isTrigger = true;
+            DemoUnlocker unlocker = zone.AddComponent<DemoUnlocker>();
+            Set(unlocker, "_unlocking", chroma);
+            if (chroma == Chroma.Void) Set(Set(Set(unlocker, "_unlockHealth", true), "_unlockAbilities", true), "_unlockSpecial", true);
+            z += 10f;
+        }
+        GameObject info = Floor("InfoArea", new Vector3(10, 1, 0), new Vector3(4, 2, 4));
+        info.GetComponent<BoxCollider>().isTrigger = true;
+        Set(info.AddComponent<InfoArea>(), "_infoObject", Text("InfoText", null, "Press the chroma keys to pick a chroma.", false).gameObject);
+        GameObject sparks = Floor("ParticleActivator", new Vector3(-10, 1, 0), new Vector3(4, 2, 4));
+        sparks.GetComponent<BoxCollider>().isTrigger = true;
+        Set(sparks.AddComponent<ParticleActivator>(), "_particleSystems", new[] { Add<ParticleSystem>("Fireworks", sparks.transform) });
+    }
+}
