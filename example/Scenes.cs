@@ -172,9 +172,12 @@ public static class Scenes
         Set(go.GetComponent<AnimLoader>() ?? go.AddComponent<AnimLoader>(), "_limbs", limbs);
         Set(pc, "_tintedMeshes", new[] { Add<MeshRenderer>("Mesh", limbs[0]) });
         Set(pc, "_chromaMats", Chromas(c => new Material { name = c }));
-        CameraTarget target = go.AddComponent<CameraTarget>();
-        Set(Set(Set(Set(target, "_deltaAction", Action("look")), "_dirAction", Action("direction")), "_sensitivity", 1f), "_dirSensitivity", 60f);
-        Set(Set(Set(target, "_cameraDist", 6f), "_cameraOffset", 2f), "_vertMinMax", new Vector2(-60, 60));
+        if (pc is not DummyControls) // a dummy has no player's camera
+        {
+            CameraTarget target = go.AddComponent<CameraTarget>();
+            Set(Set(Set(Set(target, "_deltaAction", Action("look")), "_dirAction", Action("direction")), "_sensitivity", 1f), "_dirSensitivity", 60f);
+            Set(Set(Set(target, "_cameraDist", 6f), "_cameraOffset", 2f), "_vertMinMax", new Vector2(-60, 60));
+        }
         Obj("Label", go.transform, true, typeof(TextMeshPro), typeof(PlayerName));
         TeamMarker marker = Add<TeamMarker>("Marker", go.transform);
         Set(Set(Set(marker, "_markerRenderer", marker.gameObject.AddComponent<Image>()), "_screenDist", 1f), "_baseSize", 1f);
@@ -278,18 +281,19 @@ public static class Scenes
     {
         Floor("Floor", new Vector3(0, -0.5f, 0), new Vector3(100, 1, 100));
         Add<DeathPlane>("DeathPlane").transform.position = Vector3.down * 20f;
-        GameObject root = Obj("Practice", null, true, typeof(NetworkObject));
-        PracticeManager practice = root.AddComponent<PracticeManager>();
-        Set(Set(practice, "_spawn", Obj("Spawn").transform), "_lobbyScene", Lobby);
-        Set(practice, "_characters", _fighters.Select(Fighter).ToArray());
-        Set(practice, "_switchButtons", _fighters.Select(f => Button("Switch" + f, null, null)).ToArray());
-        Set(practice, "_returnButton", Button("Return", null, practice.ReturnToLobby, false).gameObject);
+        // The dummies come first, so that their Start has run when the practice manager moves them.
         foreach ((string name, Chroma mode, Chroma destroy, float x) in new[] { ("QuickDummy", Chroma.Quick, Chroma.Heavy, -5f), ("HeavyDummy", Chroma.Heavy, Chroma.Parry, 5f) })
         {
             DummyControls controls = Object.Instantiate(Fighter("Dummy"), new Vector3(x, 0, 10), Quaternion.identity).GetComponent<DummyControls>();
             controls.name = name;
             Set(Set(Set(Set(controls, "_mode", mode), "_instantDestroy", destroy), "_maxRestFrames", 60), "_maxDrift", 30f);
         }
+        GameObject root = Obj("Practice", null, true, typeof(NetworkObject));
+        PracticeManager practice = root.AddComponent<PracticeManager>();
+        Set(Set(practice, "_spawn", Obj("Spawn").transform), "_lobbyScene", Lobby);
+        Set(practice, "_characters", _fighters.Select(Fighter).ToArray());
+        Set(practice, "_switchButtons", _fighters.Select(f => Button("Switch" + f, null, null)).ToArray());
+        Set(practice, "_returnButton", Button("Return", null, practice.ReturnToLobby, false).gameObject);
     }
 
     private static void BuildTutorial()

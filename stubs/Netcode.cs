@@ -295,7 +295,7 @@ namespace Unity.Netcode
         public bool IsClient => _isClient;
         public bool IsHost => _isHost;
         public bool IsOwner => _isOwner;
-        public bool IsLocalPlayer => _isClient && _isOwner && NetworkObject.IsPlayerObject;
+        public bool IsLocalPlayer => _isClient && _isOwner && NetworkObject?.IsPlayerObject == true;
 
         internal void OnSpawned(NetworkManager manager, ulong owner)
         {

@@ -60,7 +60,7 @@ namespace UnityEngine
         public bool isGrounded { get; private set; }
         protected override Vector3 Size => new(radius * 2, height, radius * 2);
 
-        /// <summary>Moves axis by axis; a horizontal step into a solid collider is dropped, a fall lands on its top.</summary>
+        /// <summary>Moves axis by axis; a step into a solid collider (touching is not) is dropped, a fall lands on its top.</summary>
         public void Move(Vector3 motion)
         {
             isGrounded = false;
@@ -70,7 +70,7 @@ namespace UnityEngine
                 Vector3 step = Vector3.zero;
                 step[axis] = motion[axis];
                 transform.position += step;
-                Collider[] blocking = Physics.Solids().Where(c => !c.transform.IsChildOf(transform) && c.bounds.Intersects(bounds)).ToArray();
+                Collider[] blocking = Physics.Solids().Where(c => !c.transform.IsChildOf(transform) && c.bounds.Intersects(bounds.Expanded(-0.001f))).ToArray();
                 if (blocking.Length == 0) continue;
                 if (axis == 1 && motion.y < 0)
                 {

@@ -30,5 +30,5 @@ public static class Play
     public static string Scene => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
     public static GameObject Find(string name) => Engine.Live.FirstOrDefault(g => g.name == name);
     public static T Get<T>(object target, string field) => (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
-    public static PlayerControls Fighter(ulong owner) => Object.FindObjectsOfType<PlayerControls>().First(p => p.OwnerClientId == owner);
+    public static PlayerControls Fighter(ulong owner) => Object.FindObjectsOfType<PlayerControls>().First(p => p.OwnerClientId == owner && p is not DummyControls);
 }

@@ -1,0 +1,236 @@
+/*
+ * Jobs 15-37 and the rules they rest on: rounds, pillars, practice, tutorial, fighters and damage,
+ * through the example's scenes and the game's classes.
+ */
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using Xunit;
+using static Play;
+
+public class RoundTests
+{
+    [Fact]
+    public void RoundSetsTeamsLayersBasesAndTeamParticles()
+    {
+        HostWithBob();
+        Do("click StartRound", "wait 0.2");
+        PlayerControls alice = Fighter(0), bob = Fighter(1);
+        short aliceLayer = alice.DamageLayer;
+        Assert.Equal(aliceLayer == 0 ? "BlackBase" : "WhiteBase", alice.SpawnPoint.name);
+        Assert.Equal(alice.SpawnPoint.position.x, alice.transform.position.x);
+        Assert.Equal(1 - aliceLayer, bob.DamageLayer);
+        Assert.Contains(alice.transform.Cast<Transform>(), t => t.name.EndsWith("Team(Clone)"));
+        Assert.True(RoundManager.RoundActive);
+    }
+
+    private static void BreakBottomCube(CapturePillar pillar, IDamageSource source)
+    {
+        CaptureCube cube = pillar.GetComponentsInChildren<CaptureCube>().First(c => c.AtBottom);
+        Chroma breaker = cube is QuickCapCube ? Chroma.Parry : cube is HeavyCapCube ? Chroma.Quick : Chroma.Heavy;
+        Chroma wrong = breaker == Chroma.Parry ? Chroma.Quick : Chroma.Parry;
+        cube.ProcessDamage(1, wrong, 0, source);
+        Engine.Step(2);
+        Assert.True(cube != null);
+        cube.ProcessDamage(1, breaker, 0, source);
+        Engine.Run(1f);
+        Assert.True(cube == null);
+    }
+
+    [Fact]
+    public void PillarsLoseTheirBottomCubeToItsBreakerAndVictoryReturnsToTheLobby()
+    {
+        HostWithBob();
+        Do("click StartRound", "wait 0.2");
+        PlayerControls white = Object.FindObjectsOfType<PlayerControls>().First(p => p.DamageLayer == 1);
+        CapturePillar black = Find("BlackPillar").GetComponent<CapturePillar>();
+        Assert.Equal(3, black.GetComponentsInChildren<CaptureCube>().Length);
+        CaptureCube top = black.GetComponentsInChildren<CaptureCube>().First(c => !c.AtBottom);
+        top.ProcessDamage(1, Chroma.Quick, 0, white);
+        top.ProcessDamage(1, Chroma.Heavy, 0, white);
+        top.ProcessDamage(1, Chroma.Parry, 0, white);
+        Engine.Step(2);
+        Assert.Equal(3, black.GetComponentsInChildren<CaptureCube>().Length);
+        for (int i = 0; i < 3; i++) BreakBottomCube(black, white);
+        Engine.Run(0.5f);
+        Assert.True(black == null);
+        Assert.Contains(Object.FindObjectsOfType<TMP_Text>(), t => t.text == "<br><br>White Team Wins");
+        Do("wait 6");
+        Assert.Equal("Lobby", Scene);
+        Assert.Empty(Object.FindObjectsOfType<PlayerControls>());
+    }
+
+    [Fact]
+    public void LateJoinerGetsTheSpectatorAsItsPlayerObject()
+    {
+        HostWithBob();
+        Do("click StartRound", "wait 0.2", "join Zed", "wait 0.1");
+        SpectatorMovement spectator = Object.FindObjectOfType<SpectatorMovement>();
+        Assert.Equal(2ul, spectator.GetComponent<CameraTarget>().OwnerClientId);
+        Assert.True(spectator.GetComponent<Unity.Netcode.NetworkObject>().IsPlayerObject);
+    }
+
+    [Fact]
+    public void PracticeMovesFightersSwitchesAndReturns()
+    {
+        Boot();
+        Do("type NameInput Alice", "click Host", "wait 0.1", "click PickCrystal", "click StartPractice", "wait 0.2");
+        Assert.True(Fighter(0).DamageLayer >= 3);
+        Assert.Equal("Spawn", Fighter(0).SpawnPoint.name);
+        Do("click SwitchSpark", "wait 0.1");
+        Assert.IsType<SparkControls>(Fighter(0));
+        Do("click Return", "wait 0.1");
+        Assert.Equal("Lobby", Scene);
+        Assert.False(RoundManager.RoundActive);
+    }
+
+    [Fact]
+    public void TrainingDummyOnlyDiesToItsInstantDestroyChroma()
+    {
+        Boot();
+        Do("type NameInput Alice", "click Host", "wait 0.1", "click StartPractice", "wait 0.2");
+        DummyControls dummy = Object.FindObjectsOfType<DummyControls>().First(d => d.name == "QuickDummy");
+        PlayerControls alice = Fighter(0);
+        Engine.Run(3f);
+        Assert.Equal(12, dummy.Health.Value);
+        dummy.ProcessDamage(5, Chroma.Quick, 0, alice);
+        Assert.Equal(12, dummy.Health.Value);
+        dummy.ProcessDamage(1, Chroma.Heavy, 0, alice);
+        Assert.Equal("Dead", dummy.State.StateName);
+    }
+}
+
+public class TutorialTests
+{
+    [Fact]
+    public void EggSpawnsTheDemoFighterAndZonesUnlock()
+    {
+        Boot();
+        Do("type NameInput Alice", "click Tutorial", "wait 0.2");
+        Assert.Equal("Tutorial", Scene);
+        DemoControls demo = Object.FindObjectOfType<DemoControls>();
+        Assert.True(demo.IsLocalPlayer);
+        demo.ProcessDamage(3, Chroma.Quick, 0, new Source());
+        Assert.Equal(demo.MaxHealth, demo.Health.Value); // health locked
+        Do("press quickChroma", "press attack", "wait 0.1");
+        Assert.Equal("Idle", demo.State.StateName); // quick locked
+        demo.Teleport(Find("UnlockQuick").transform.position);
+        Do("wait 0.1", "release attack", "press attack", "wait 0.05");
+        Assert.Equal("QuickAttacking", demo.State.StateName);
+        demo.Teleport(Find("UnlockVoid").transform.position);
+        Do("wait 1");
+        demo.ProcessDamage(3, Chroma.Quick, 0, new Source());
+        Assert.Equal(demo.MaxHealth - 3, demo.Health.Value);
+        demo.Teleport(Find("InfoArea").transform.position);
+        Do("wait 0.1");
+        Assert.True(Find("InfoText").activeSelf);
+    }
+
+    private class Source : IDamageSource
+    {
+        public short DamageLayer => 99;
+        public Transform transform { get; } = new GameObject("Source").transform;
+    }
+}
+
+public class FighterTests
+{
+    /// <summary>A round where Alice (host) plays the given fighter and Bob's fighter stands two units in front of her.</summary>
+    private static (PlayerControls alice, PlayerControls bob) Duel(string fighter)
+    {
+        HostWithBob();
+        Do("click Pick" + fighter, "click StartRound", "wait 0.2");
+        PlayerControls alice = Fighter(0), bob = Fighter(1);
+        bob.Teleport(alice.transform.position + alice.transform.forward * 2f, alice.transform.rotation);
+        Engine.Run(0.1f);
+        return (alice, bob);
+    }
+
+    private static void Press(string chroma, string action) => Do($"press {chroma}Chroma", $"release {chroma}Chroma", "press " + action, "release " + action);
+
+    [Fact]
+    public void InputMovesTurnsAndSendsTheSelectedChromaAttack()
+    {
+        (PlayerControls alice, _) = Duel("Spark");
+        Vector3 start = alice.transform.position;
+        Do("press move 3 0", "wait 0.5", "release move");
+        Assert.InRange(Vector3.Dot(alice.transform.position - start, alice.transform.right), 1.4f, 1.7f); // 0.06 a step, the input clamped to 1
+        Do("press look 90 0", "release look", "wait 0.1");
+        Assert.Equal(90f, alice.transform.eulerAngles.y, 1);
+        Press("heavy", "attack");
+        Assert.Equal("HeavyAttacking", alice.State.StateName);
+        Assert.Equal(Chroma.Heavy, alice.SelectedChroma);
+        MeshRenderer mesh = alice.GetComponentInChildren<MeshRenderer>();
+        Assert.Equal("Heavy", mesh.material.name);
+        Press("parry", "attack");
+        Do("wait 3");
+        Assert.Equal("None", mesh.material.name); // the state's chroma, not the selection
+    }
+
+    [Fact]
+    public void DamageRulesLayersParryHeavyStaggerAndDeath()
+    {
+        (PlayerControls alice, PlayerControls bob) = Duel("Spark");
+        int max = alice.MaxHealth;
+        alice.ProcessDamage(3, Chroma.Quick, 0, alice);
+        Assert.Equal(max, alice.Health.Value);
+        Press("parry", "attack");
+        alice.ProcessDamage(1, Chroma.Quick, 1, bob);
+        Assert.Equal(max, alice.Health.Value);
+        Assert.True(bob.Health.Value < bob.MaxHealth); // the counter hit Bob
+        alice.ProcessDamage(1, Chroma.Heavy, 0, bob);
+        Assert.Equal(max - 2, alice.Health.Value);
+        Do("wait 2");
+        alice.ProcessDamage(1, Chroma.Quick, 2, bob);
+        Assert.Equal("Stagger", alice.State.StateName);
+        Engine.Step(10);
+        alice.ProcessDamage(0, Chroma.Quick, 4, bob);
+        Assert.Equal(PlayerControls.FrameTime * 5, alice.State.StateDuration, 3);
+        alice.ProcessDamage(max, Chroma.Quick, 0, bob);
+        Assert.Equal("Dead", alice.State.StateName);
+        Vector3 spawn = alice.SpawnPoint.position;
+        alice.Teleport(spawn + Vector3.forward * 10);
+        Do("wait 12");
+        Assert.Equal(max, alice.Health.Value);
+        Assert.Equal(spawn.z, alice.transform.position.z, 1);
+    }
+
+    [Fact]
+    public void FallingBelowTheDeathPlaneRespawns()
+    {
+        (PlayerControls alice, _) = Duel("Spark");
+        alice.Teleport(new Vector3(0, -30, 0));
+        Do("wait 2");
+        Assert.Equal(alice.SpawnPoint.position.x, alice.transform.position.x, 1);
+    }
+
+    [Fact]
+    public void CrystalWeaponAttackHitsOnceAndCounters()
+    {
+        (PlayerControls alice, PlayerControls bob) = Duel("Crystal");
+        Press("quick", "ability");
+        Do("wait 1.2");
+        Press("quick", "attack");
+        Do("wait 0.3");
+        Assert.Equal(bob.MaxHealth - 1, bob.Health.Value);
+        Do("wait 2");
+        Press("parry", "attack");
+        alice.ProcessDamage(1, Chroma.Quick, 0, bob);
+        Assert.Equal(bob.MaxHealth - 3, bob.Health.Value);
+    }
+
+    [Fact]
+    public void MysticPlaysItsParticlesAtLimbOneAndFallsBackToIdle()
+    {
+        (PlayerControls alice, PlayerControls bob) = Duel("Mystic");
+        Transform limb = alice.GetComponentsInChildren<Transform>().First(t => t.name == "Limb1");
+        Press("parry", "attack");
+        Assert.Contains(limb.Cast<Transform>(), t => t.name == "Parry(Clone)");
+        Do("wait 2");
+        Assert.Equal("Idle", alice.State.StateName);
+        alice.ProcessDamage(alice.MaxHealth, Chroma.Quick, 0, bob);
+        Assert.Contains(limb.Cast<Transform>(), t => t.name == "Death(Clone)");
+        Do("wait 12");
+        Assert.Equal("Idle", alice.State.StateName);
+    }
+}
