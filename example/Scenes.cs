@@ -63,6 +63,7 @@ public static class Scenes
         Actions.Clear();
         _prefabs.Clear();
         Resources.Root = FindResources();
+        Resources.Import = ImportEffect;
         SceneManager.Register(Boot, BuildBoot);
         SceneManager.Register(MainMenu, BuildMainMenu);
         SceneManager.Register(Lobby, BuildLobby);
@@ -177,8 +178,12 @@ public static class Scenes
             CameraTarget target = go.AddComponent<CameraTarget>();
             Set(Set(Set(Set(target, "_deltaAction", Action("look")), "_dirAction", Action("direction")), "_sensitivity", 1f), "_dirSensitivity", 60f);
             Set(Set(Set(target, "_cameraDist", 6f), "_cameraOffset", 2f), "_vertMinMax", new Vector2(-60, 60));
+            UISetup ui = Set(Set(go.AddComponent<UISetup>(), "BarBackground", new Sprite { name = fighter + "Bar" }), "MeterColor", TuffColors.ChromaColors[Chroma.None]);
+            string[] abilities = _abilities[pc is CrystalControls ? "Crystal" : fighter];
+            Set(Set(ui, "AbilityIcons", Chromas(c => new Sprite { name = fighter + c })), "AbilityNames", Chromas(c => abilities[(int)Enum.Parse<Chroma>(c)]));
+            Set(Set(ui, "AbilityInfo", Chromas(c => $"{abilities[(int)Enum.Parse<Chroma>(c)]}: {c} chroma")), "SprintMax", 4f);
         }
-        Obj("Label", go.transform, true, typeof(TextMeshPro), typeof(PlayerName));
+        Obj("Label", go.transform, true, typeof(TextMeshPro), typeof(PlayerName), typeof(CameraAligner));
         TeamMarker marker = Add<TeamMarker>("Marker", go.transform);
         Set(Set(Set(marker, "_markerRenderer", marker.gameObject.AddComponent<Image>()), "_screenDist", 1f), "_baseSize", 1f);
         if (pc is CrystalControls)
@@ -187,8 +192,53 @@ public static class Scenes
             Set(Set(Set(Set(pc, "_wall", Wall()), "_footHeight", 0.5f), "_wallRecharge", 0.2f), "_meterSpeed", 0.5f);
         }
         if (pc is MysticControls)
-            Set(Set(pc, "_projectiles", Chromas(c => Bolt(c))), "_meterSpeed", 0.5f);
+            Set(Set(pc, "_projectiles", Chromas(c => c == "Parry" ? Shield() : Bolt(c))), "_meterSpeed", 0.5f);
         return _prefabs[fighter] = Engine.MakePrefab(go);
+    }
+
+    /// <summary>Ability names by chroma (None is the special), as the HUD shows them.</summary>
+    private static readonly Dictionary<string, string[]> _abilities = new()
+    {
+        ["Crystal"] = new[] { "Crystal Wall", "Spike", "Claws", "Barrier" },
+        ["Mystic"] = new[] { "Steam Pulse", "Bolts", "Blast", "Shield" },
+        ["Spark"] = new[] { "Slide", "Sweep", "Slam", "Backflip" },
+    };
+
+    private static GameObject Shield()
+    {
+        GameObject go = new("Shield", typeof(NetworkObject), typeof(BoxCollider));
+        go.GetComponent<BoxCollider>().size = new Vector3(2, 2, 0.5f);
+        GameObject orb = new("Orb", typeof(NetworkObject));
+        Set(Set(Set(orb.AddComponent<MysticOrb>(), "_hoverLevel", 0.05f), "_hoverReduction", 4f), "_projectile", Bolt("Quick"));
+        Set(Set(go.AddComponent<MysticShield>(), "_frames", 4), "_fadeFrames", 1);
+        Set(Set(go.GetComponent<MysticShield>(), "_orb", Engine.MakePrefab(orb)), "_broken", Effect("ShieldBreak"));
+        return Engine.MakePrefab(go);
+    }
+
+    /// <summary>
+    /// What the effect prefabs under Resources hold: a particle system that expires when done, sounds pitched at random
+    /// or by health, and the weapons, gems and steam that a fighter wears until they are dispelled, by layer.
+    /// </summary>
+    private static void ImportEffect(string path, GameObject go)
+    {
+        go.AddComponent<ParticleSystem>();
+        if (path.EndsWith("Team")) return;
+        int layer = go.name switch
+        {
+            "ScoopGem" or "LeftSteam" or "RightSteam" or "BigSteam" or "Canister1" or "Canister2" or "Canister3" => 1,
+            "Spike" or "ClawRight" => 2, "ClawLeft" => 3, "BarrierLeft" or "BarrierRight" => 4, _ => 0,
+        };
+        go.AddComponent<ParticleExpiration>().enabled = layer == 0;
+        if (layer > 0) Set(go.AddComponent<Dispellable>(), "_layer", layer);
+        if (go.name is "Footstep" or "Quick" or "Heavy" or "Parry" or "Damage")
+        {
+            Set(go.AddComponent<SoundSet>(), "_set", new[] { new AudioClip { name = go.name + "1" }, new AudioClip { name = go.name + "2" } });
+            Set(go.name == "Damage" ? go.AddComponent<HealthPitcher>() : go.AddComponent<RandomPitcher>(), "_pitchMinMax", new Vector2(0.8f, 1.2f));
+        }
+        if (go.name == "Footstep") go.AddComponent<PositionLock>(); // the print stays where the foot fell
+        if (go.name == "Death") Set(go.AddComponent<SpawnOffset>(), "_offset", Vector3.up);
+        int frames = go.name switch { "QuickWindup" or "SpikeWindup" => 1, "HeavyWindup1" => 3, "WallCharge" or "SlamWindup1" => 4, _ => 0 };
+        if (frames > 0) Set(Set(go.AddComponent<LifetimeAligner>(), "_frames", frames), "_toCenter", go.name == "WallCharge");
     }
 
     private static GameObject Wall()
@@ -202,11 +252,11 @@ public static class Scenes
 
     private static GameObject Bolt(string chroma)
     {
-        GameObject go = new("Bolt" + chroma, typeof(NetworkObject));
+        GameObject go = new("Bolt" + chroma, typeof(NetworkObject), typeof(SphereCollider), typeof(MeshRenderer), typeof(AudioSource), typeof(ParticleSystem));
         Chroma c = Enum.Parse<Chroma>(chroma);
         MysticBolt bolt = c == Chroma.Heavy ? go.AddComponent<MysticBlast>() : go.AddComponent<MysticBolt>();
         if (c == Chroma.Heavy) Set(bolt, "_reflecting", Chroma.Parry);
-        Set(Set(Set(Set(bolt, "_radius", 0.5f), "_speed", 20f), "_damage", c == Chroma.Heavy ? 3 : 1), "_chroma", c);
+        Set(Set(Set(Set(bolt, "_radius", 0.5f), "_speed", 0.5f), "_damage", c == Chroma.Heavy ? 3 : 1), "_chroma", c);
         Set(Set(Set(Set(bolt, "_stagger", 2), "_lifetime", 2f), "_fadeEffect", Effect("BoltFade")), "_fadeTime", 0.2f);
         return Engine.MakePrefab(go);
     }
@@ -248,11 +298,87 @@ public static class Scenes
         Set(Set(victory.AddComponent<VictoryDisplay>(), "_winDisplay", Text("WinText", victory.transform)), "_teamDisplay", Text("TeamText", victory.transform));
         Set(Set(victory.GetComponent<VictoryDisplay>(), "_whiteOutline", new Material { name = "WhiteOutline" }), "_blackOutline", new Material { name = "BlackOutline" });
         GameObject combat = Obj("CombatDisplay"), pauseMenu = Obj("PauseDisplay", null, false);
+        Hud(combat.transform);
         PauseMenu pause = Add<PauseMenu>("Pause");
         Set(Set(Set(pause, "_menuAction", Action("menu")), "_combatDisplay", combat), "_menuDisplay", pauseMenu);
-        Button("LeaveRound", pauseMenu.transform, () => NetworkManager.Singleton.Shutdown());
-        Settings(pauseMenu.transform);
+        Button("LeaveRound", pauseMenu.transform, pause.LeaveLobby);
+        ButtonActivatable settings = Add<ButtonActivatable>("SettingsPanel", pauseMenu.transform, false);
+        Button("SettingsToggle", pauseMenu.transform, settings.ButtonToggle);
+        Settings(settings.transform);
+        TMP_Text tip = Text("Tip", pauseMenu.transform);
+        Set(Set(tip.gameObject.AddComponent<RandomText>(), "_prefix", "Tip: "), "_texts", new[] { "Heavy breaks parry.", "Parry counters quick.", "Quick staggers heavy." });
+        Obstacle<SingleObstacle>("QuickObstacle", Chroma.Quick, new Vector3(0, 1, 15));
+        Set(Set(Set(Obstacle<RetaliatingObstacle>("ParryObstacle", Chroma.Parry, new Vector3(0, 1, -15)), "_incorrect", Chroma.Quick), "_retaliate", Effect("Retaliate")), "_attackSize", new Vector3(4, 3, 4));
+        RailCart();
         Set(Add<MusicTrigger>("RoundMusic"), "_triggeredTrack", "Round");
+    }
+
+    private static T Obstacle<T>(string name, Chroma vulnerable, Vector3 position) where T : SingleObstacle
+    {
+        GameObject go = Floor(name, position, new Vector3(2, 2, 2));
+        go.AddComponent<NetworkObject>();
+        return Set(Set(go.AddComponent<T>(), "_vulnerable", vulnerable), "_break", Effect(name + "Break"));
+    }
+
+    /// <summary>The rail cart: a riders' trigger, a lever and a handbar that take hits, and a bumper at each end.</summary>
+    private static void RailCart()
+    {
+        GameObject cart = Obj("Cart", null, true, typeof(NetworkObject), typeof(AudioSource));
+        BoxCollider riders = cart.AddComponent<BoxCollider>();
+        (riders.isTrigger, riders.size) = (true, new Vector3(4, 3, 2));
+        TrainMovement train = cart.AddComponent<TrainMovement>();
+        Set(Set(Set(Set(train, "_trackLength", 15f), "_trackMagnitude", 5f), "_facedPrediction", 1f), "_friction", 1.02f);
+        Set(Set(Set(Set(train, "_brakeFriction", 2f), "_personFriction", 1.2f), "_bounceReduction", 2f), "_propulsionScale", 0.05f);
+        Set(Set(train, "_handbarPump", 10f), "_rumbleScale", 2f);
+        foreach ((string name, Chroma received, bool lever) in new[] { ("Lever", Chroma.Parry, true), ("Handbar", Chroma.Heavy, false) })
+        {
+            GameObject part = Floor(name, Vector3.zero, Vector3.one);
+            part.transform.SetParent(cart.transform, false);
+            part.GetComponent<BoxCollider>().isTrigger = true;
+            Set(Set(part.AddComponent<TrainReciever>(), "_recieved", received), "_isLever", lever);
+            Set(train, $"_{name.ToLower()}Transform", part.transform);
+        }
+        foreach ((string name, float x) in new[] { ("FrontBumper", 2.5f), ("BackBumper", -2.5f) })
+        {
+            TrainBumper bumper = Obj(name, cart.transform, true, typeof(ParticleSystem)).AddComponent<TrainBumper>();
+            bumper.transform.localPosition = new Vector3(x, 1, 0);
+            Set(Set(Set(bumper, "_counter", Chroma.Parry), "_attackSize", new Vector3(1, 2, 3)), "_onBack", x < 0);
+            Set(Set(Set(bumper, "_perDamage", 0.2f), "_perStagger", 0.1f), "_objectDamageMult", 2);
+        }
+    }
+
+    /// <summary>The combat HUD that each fighter's UISetup fills: health bar, ability panel and text, sprint bar, chroma displays.</summary>
+    private static void Hud(Transform parent)
+    {
+        GameGUI gui = Add<GameGUI>("HUD", parent);
+        Transform hud = gui.transform;
+        RectTransform background = Rect("HealthBackground", hud, 4, 20, false);
+        HealthBar health = Add<HealthBar>("HealthBar", hud);
+        Set(Set(Set(health, "_healthBackground", background), "_healthBar", Rect("HealthMeter", background, 8, 16)), "_healthRetraction", Rect("HealthRetraction", background, 0, 16));
+        Set(health, "_healthRectractSpeed", 2f);
+        AbilityStates states = Add<AbilityStates>("AbilityStates", hud);
+        GameObject area = Obj("AbilityArea", hud, false);
+        Set(Set(Set(states, "_stateArea", area), "_abilityIcons", Rect("AbilityIcon", area.transform, 32, 32).GetComponent<Image>()), "_specialIcon", Rect("SpecialIcon", area.transform, 32, 32).GetComponent<Image>());
+        Set(Set(Set(states, "_iconSet", Chromas(c => new Sprite { name = c })), "_abilityRecharge", Rect("AbilityRecharge", area.transform, 8, 100)), "_specialRecharge", Rect("SpecialRecharge", area.transform, 8, 100));
+        AbilityText text = Add<AbilityText>("AbilityText", hud);
+        Set(Set(text, "_coloredImage", Rect("AbilityPanel", text.transform, 200, 100).GetComponent<Image>()), "_abilityImages", Chromas(c => Rect(c + "Image", text.transform, 32, 32).GetComponent<Image>()));
+        Set(Set(text, "_abilityNames", Chromas(c => Text(c + "Name", text.transform))), "_abilityInfo", Chromas(c => Text(c + "Info", text.transform)));
+        SprintState sprint = Add<SprintState>("SprintState", hud);
+        GameObject sprintArea = Obj("SprintArea", hud, false);
+        Set(Set(sprint, "_stateArea", sprintArea), "_sprintCharge", Rect("SprintCharge", sprintArea.transform, 8, 100));
+        Set(Set(Set(Set(gui, "HealthBar", health), "AbilityStates", states), "AbilityText", text), "SprintState", sprint);
+        Set(Add<ChromaAlternator>("ChromaDisplay", hud), "_alternates", Chromas(c => Obj(c + "Selected", hud, false)));
+        Set(Set(Set(Add<ChromaToggler>("ParryHint", hud), "_correctChroma", Chroma.Parry), "_whenCorrect", Text("ParryReady", hud, "Parry ready").gameObject), "_whenIncorrect", Text("ParryNotReady", hud, "Select parry").gameObject);
+        Set(Rect("DamageFlash", hud, 1920, 1080).gameObject.AddComponent<ColorReverter>(), "_revertSpeed", 5f);
+    }
+
+    private static RectTransform Rect(string name, Transform parent, float width, float height, bool active = true)
+    {
+        GameObject go = new(name, typeof(RectTransform), typeof(Image));
+        go.transform.SetParent(parent, false);
+        go.SetActive(active);
+        ((RectTransform)go.transform).sizeDelta = new Vector2(width, height);
+        return (RectTransform)go.transform;
     }
 
     private static CapturePillar Pillar(string name, bool black, Vector3 position)
@@ -294,6 +420,11 @@ public static class Scenes
         Set(practice, "_characters", _fighters.Select(Fighter).ToArray());
         Set(practice, "_switchButtons", _fighters.Select(f => Button("Switch" + f, null, null)).ToArray());
         Set(practice, "_returnButton", Button("Return", null, practice.ReturnToLobby, false).gameObject);
+        GameObject respawner = Obj("PillarRespawner", null, true, typeof(NetworkObject));
+        respawner.transform.position = new Vector3(0, 0, 20);
+        CapturePillar pillar = Pillar("PracticePillar", false, Vector3.zero);
+        Set(Set(respawner.AddComponent<PillarRespawner>(), "_prefab", Engine.MakePrefab(pillar.gameObject)), "_delay", 3f);
+        Hud(null);
     }
 
     private static void BuildTutorial()
@@ -318,5 +449,6 @@ public static class Scenes
         GameObject sparks = Floor("ParticleActivator", new Vector3(-10, 1, 0), new Vector3(4, 2, 4));
         sparks.GetComponent<BoxCollider>().isTrigger = true;
         Set(sparks.AddComponent<ParticleActivator>(), "_particleSystems", new[] { Add<ParticleSystem>("Fireworks", sparks.transform) });
+        Hud(null);
     }
 }

@@ -50,13 +50,19 @@ namespace UnityEngine
             for (int i = 0; i < steps; i++)
             {
                 Time.time += StepTime;
-                foreach (Component c in Running()) if (_started.Add(c)) Send(c, "Start");
-                foreach (Component c in Running()) Send(c, "FixedUpdate");
+                Phase("FixedUpdate");
                 Physics.StepTriggers();
-                foreach (Component c in Running()) Send(c, "Update");
-                foreach (Component c in Running()) Send(c, "LateUpdate");
+                Phase("Update");
+                Phase("LateUpdate");
                 EndFrame();
             }
+        }
+
+        /// <summary>Starts what has not started yet, then sends the message to what has (so Start comes before a first update).</summary>
+        private static void Phase(string message)
+        {
+            foreach (Component c in Running()) if (_started.Add(c)) Send(c, "Start");
+            foreach (Component c in Running()) if (_started.Contains(c)) Send(c, message);
         }
 
         private static void EndFrame()

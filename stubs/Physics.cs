@@ -131,7 +131,7 @@ namespace UnityEngine
             foreach (Collider c in Solids())
             {
                 float? d = c.bounds.Expanded(radius).Cast(origin, dir);
-                if (d != null && d.Value <= maxDistance && d.Value < best)
+                if (d > 0 && d.Value <= maxDistance && d.Value < best) // a collider the cast starts in is not hit
                 {
                     best = d.Value;
                     hit = new RaycastHit { distance = d.Value, collider = c, point = c.bounds.ClosestPoint(origin + dir * d.Value) };

@@ -55,12 +55,15 @@ namespace UnityEngine
 
     public class Sprite : Object { }
     public class Material : Object { }
-    public class AudioClip : Object { }
+    /// <summary>A blank clip: it lasts one second.</summary>
+    public class AudioClip : Object { public float length = 1f; }
 
     /// <summary>Reads the folder that the host program names: .txt files load as TextAsset, other files as blank placeholders.</summary>
     public static class Resources
     {
         public static string Root { get; set; } = "Assets/Resources";
+        /// <summary>The asset import: given a prefab's path under the root, fills its blank placeholder with components.</summary>
+        public static Action<string, GameObject> Import { get; set; }
         private static readonly Dictionary<string, Object> _loaded = new();
 
         public static T Load<T>(string path) where T : Object
@@ -84,10 +87,16 @@ namespace UnityEngine
             if (_loaded.TryGetValue(key, out Object found)) return found;
             string name = Path.GetFileNameWithoutExtension(file);
             Object asset = file.EndsWith(".txt") ? (type == typeof(TextAsset) ? new TextAsset(File.ReadAllText(file)) : null)
-                : type == typeof(GameObject) ? Engine.MakePrefab(new GameObject(name))
+                : type == typeof(GameObject) ? Imported(file, Engine.MakePrefab(new GameObject(name)))
                 : type == typeof(TextAsset) ? null : (Object)Activator.CreateInstance(type, true);
             if (asset != null) asset.name = name;
             return _loaded[key] = asset;
+        }
+
+        private static GameObject Imported(string file, GameObject prefab)
+        {
+            Import?.Invoke(Path.ChangeExtension(Path.GetRelativePath(Root, file), null).Replace('\\', '/'), prefab);
+            return prefab;
         }
     }
 
@@ -95,9 +104,11 @@ namespace UnityEngine
     {
         public AudioClip clip;
         public float volume = 1f, pitch = 1f;
-        public bool isPlaying { get; private set; }
-        public void Play() => isPlaying = true;
-        public void Stop() => isPlaying = false;
+        [NonSerialized] private float _endsAt = -1f;
+        /// <summary>A source plays its clip's length from Play, and nothing without a clip.</summary>
+        public bool isPlaying => Time.time < _endsAt;
+        public void Play() => _endsAt = Time.time + (clip == null ? 0f : clip.length);
+        public void Stop() => _endsAt = -1f;
     }
 
     public class AudioListener : Behaviour { }
@@ -110,10 +121,13 @@ namespace UnityEngine
 
     public class ParticleSystem : Component
     {
-        public bool isPlaying { get; private set; }
+        [NonSerialized] private float _endsAt = -1f;
+        /// <summary>A system plays on Awake, and a play runs for the main module's duration (5 s unless set).</summary>
+        public bool isPlaying => Time.time < _endsAt;
         public bool isStopped => !isPlaying;
-        public void Play() => isPlaying = true;
-        public void Stop() => isPlaying = false;
+        public void Play() => _endsAt = Time.time + main.duration;
+        public void Stop() => _endsAt = -1f;
+        private void Awake() => Play();
         [NonSerialized] private MainModule _main;
         public MainModule main => _main ??= new MainModule();
         public ShapeModule shape;
@@ -121,7 +135,7 @@ namespace UnityEngine
         public class MainModule
         {
             public MinMaxCurve startLifetime { get; set; }
-            public float duration { get; set; }
+            public float duration { get; set; } = 5f;
             public MinMaxCurve startSpeed { get; set; }
         }
         [Serializable] public struct ShapeModule { public float radius; }
