@@ -88,6 +88,7 @@ public static class Scenes
         network.GetComponent<NetworkManager>().NetworkConfig.PlayerPrefab = Spectator();
         GameObject music = Obj("Music", null, true, typeof(AudioSource), typeof(AudioSource));
         AudioSource[] sources = music.GetComponents<AudioSource>();
+        foreach (AudioSource source in sources) source.loop = true;
         Set(Set(Set(music.AddComponent<MusicManager>(), "_currentSource", sources[0]), "_transitionSource", sources[1]), "_transitionSpeed", 0.05f);
         Object.DontDestroyOnLoad(music);
         GameObject camera = Obj("Main Camera", null, true, typeof(Camera), typeof(AudioListener));
@@ -166,6 +167,7 @@ public static class Scenes
     {
         if (_prefabs.TryGetValue(fighter, out GameObject made)) return made;
         GameObject go = new(fighter, typeof(NetworkObject), typeof(CharacterController));
+        go.GetComponent<CharacterController>().center = Vector3.up; // the pivot at the feet
         PlayerControls pc = (PlayerControls)go.AddComponent(typeof(PlayerControls).Assembly.GetType(fighter + "Controls"));
         foreach (string action in new[] { "move", "sprint", "attack", "ability", "special", "quickChroma", "heavyChroma", "parryChroma" })
             Set(pc, $"_{action}Action", Action(action));
@@ -189,7 +191,7 @@ public static class Scenes
         if (pc is CrystalControls)
         {
             Set(pc, "_footCrystals", new[] { Obj("FootCrystalLeft", go.transform, false), Obj("FootCrystalRight", go.transform, false) });
-            Set(Set(Set(Set(pc, "_wall", Wall()), "_footHeight", 0.5f), "_wallRecharge", 0.2f), "_meterSpeed", 0.5f);
+            Set(Set(Set(Set(pc, "_wall", Wall()), "_footHeight", 0.5f), "_wallRecharge", 5f), "_meterSpeed", 0.5f);
         }
         if (pc is MysticControls)
             Set(Set(pc, "_projectiles", Chromas(c => c == "Parry" ? Shield() : Bolt(c))), "_meterSpeed", 0.5f);
@@ -254,9 +256,10 @@ public static class Scenes
     {
         GameObject go = new("Bolt" + chroma, typeof(NetworkObject), typeof(SphereCollider), typeof(MeshRenderer), typeof(AudioSource), typeof(ParticleSystem));
         Chroma c = Enum.Parse<Chroma>(chroma);
+        (go.GetComponent<SphereCollider>().isTrigger, go.GetComponent<SphereCollider>().radius) = (true, 0.3f);
         MysticBolt bolt = c == Chroma.Heavy ? go.AddComponent<MysticBlast>() : go.AddComponent<MysticBolt>();
         if (c == Chroma.Heavy) Set(bolt, "_reflecting", Chroma.Parry);
-        Set(Set(Set(Set(bolt, "_radius", 0.5f), "_speed", 0.5f), "_damage", c == Chroma.Heavy ? 3 : 1), "_chroma", c);
+        Set(Set(Set(Set(bolt, "_radius", 0.3f), "_speed", 0.4f), "_damage", c == Chroma.Heavy ? 3 : 1), "_chroma", c);
         Set(Set(Set(Set(bolt, "_stagger", 2), "_lifetime", 2f), "_fadeEffect", Effect("BoltFade")), "_fadeTime", 0.2f);
         return Engine.MakePrefab(go);
     }

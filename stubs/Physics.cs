@@ -128,7 +128,7 @@ namespace UnityEngine
             hit = default;
             Vector3 dir = direction.normalized;
             float best = float.MaxValue;
-            foreach (Collider c in Solids())
+            foreach (Collider c in All()) // casts meet triggers too, as by default in the engine
             {
                 float? d = c.bounds.Expanded(radius).Cast(origin, dir);
                 if (d > 0 && d.Value <= maxDistance && d.Value < best) // a collider the cast starts in is not hit

@@ -104,10 +104,11 @@ namespace UnityEngine
     {
         public AudioClip clip;
         public float volume = 1f, pitch = 1f;
+        public bool loop;
         [NonSerialized] private float _endsAt = -1f;
-        /// <summary>A source plays its clip's length from Play, and nothing without a clip.</summary>
+        /// <summary>A source plays its clip's length from Play (for ever when it loops), and nothing without a clip.</summary>
         public bool isPlaying => Time.time < _endsAt;
-        public void Play() => _endsAt = Time.time + (clip == null ? 0f : clip.length);
+        public void Play() => _endsAt = clip == null ? -1f : loop ? float.MaxValue : Time.time + clip.length;
         public void Stop() => _endsAt = -1f;
     }
 

@@ -135,19 +135,6 @@ public class TutorialTests
 
 public class FighterTests
 {
-    /// <summary>A round where Alice (host) plays the given fighter and Bob's fighter stands two units in front of her.</summary>
-    private static (PlayerControls alice, PlayerControls bob) Duel(string fighter)
-    {
-        HostWithBob();
-        Do("click Pick" + fighter, "click StartRound", "wait 0.2");
-        PlayerControls alice = Fighter(0), bob = Fighter(1);
-        bob.Teleport(alice.transform.position + alice.transform.forward * 2f, alice.transform.rotation);
-        Engine.Run(0.1f);
-        return (alice, bob);
-    }
-
-    private static void Press(string chroma, string action) => Do($"press {chroma}Chroma", $"release {chroma}Chroma", "press " + action, "release " + action);
-
     [Fact]
     public void InputMovesTurnsAndSendsTheSelectedChromaAttack()
     {
