@@ -239,7 +239,7 @@ public static class Scenes
         }
         if (go.name == "Footstep") go.AddComponent<PositionLock>(); // the print stays where the foot fell
         if (go.name == "Death") Set(go.AddComponent<SpawnOffset>(), "_offset", Vector3.up);
-        int frames = go.name switch { "QuickWindup" or "SpikeWindup" => 1, "HeavyWindup1" => 3, "WallCharge" or "SlamWindup1" => 4, _ => 0 };
+        int frames = go.name switch { "Quick" => 1, "Heavy" => 3, "WallCharge" => 4, _ => 0 }; // the wind-ups they show
         if (frames > 0) Set(Set(go.AddComponent<LifetimeAligner>(), "_frames", frames), "_toCenter", go.name == "WallCharge");
     }
 
@@ -331,11 +331,11 @@ public static class Scenes
         (riders.isTrigger, riders.size) = (true, new Vector3(4, 3, 2));
         TrainMovement train = cart.AddComponent<TrainMovement>();
         Set(Set(Set(Set(train, "_trackLength", 15f), "_trackMagnitude", 5f), "_facedPrediction", 1f), "_friction", 1.02f);
-        Set(Set(Set(Set(train, "_brakeFriction", 2f), "_personFriction", 1.2f), "_bounceReduction", 2f), "_propulsionScale", 0.05f);
+        Set(Set(Set(Set(train, "_brakeFriction", 2f), "_personFriction", 1.2f), "_bounceReduction", 2f), "_propulsionScale", 0.1f);
         Set(Set(train, "_handbarPump", 10f), "_rumbleScale", 2f);
-        foreach ((string name, Chroma received, bool lever) in new[] { ("Lever", Chroma.Parry, true), ("Handbar", Chroma.Heavy, false) })
+        foreach ((string name, Chroma received, bool lever) in new[] { ("Lever", Chroma.Quick, true), ("Handbar", Chroma.Heavy, false) })
         {
-            GameObject part = Floor(name, Vector3.zero, Vector3.one);
+            GameObject part = Floor(name, new Vector3(lever ? -1 : 1, 1, 0), Vector3.one);
             part.transform.SetParent(cart.transform, false);
             part.GetComponent<BoxCollider>().isTrigger = true;
             Set(Set(part.AddComponent<TrainReciever>(), "_recieved", received), "_isLever", lever);

@@ -134,7 +134,7 @@ namespace UnityEngine
                 foreach (Transform child in go.transform._children.ToList()) DestroyNow(child.gameObject);
                 foreach (Component c in go._components.Where(c => c is not Transform).ToList()) DestroyNow(c);
                 go.transform.parent?._children.Remove(go.transform);
-                go._destroyed = true;
+                go._destroyed = go.transform._destroyed = true;
                 Live.Remove(go);
             }
             else if (o is Transform t) DestroyNow(t.gameObject);
