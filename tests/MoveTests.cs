@@ -72,14 +72,14 @@ public class MoveTests
         Press("heavy", "ability");
         Do("wait 2.5");
         Assert.True(Wears(Limb(alice, 1), "Canister3"));
-        bob.Teleport(alice.transform.position + alice.transform.forward * 1.5f);
+        bob.Teleport(alice.transform.position + alice.transform.right * 2.5f);
         Engine.Step();
         int before = bob.Health.Value;
         Press("parry", "special");
         Do("wait 1");
         Assert.Empty(mystic.Orbs);
         Assert.False(Wears(Limb(alice, 1), "Canister3"));
-        Assert.True((alice.transform.position - bob.transform.position).magnitude > 1.6f);
+        Assert.True((alice.transform.position - bob.transform.position).magnitude > 3.2f); // pushed away
         Assert.True(bob.Health.Value < before); // the orb's bolt
     }
 

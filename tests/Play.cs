@@ -18,6 +18,7 @@ public static class Play
         PlayerName.Names.Clear();
         JoinCode.Joined = null;
         RoundManager.RoundActive = false;
+        Random.InitState(7); // the same coin flips and drifts on every run
         Scenes.Start();
         Engine.Run(0.1f);
     }
