@@ -69,6 +69,7 @@ public static class Program
                 case "remote":
                     network.RemoteHostAddress = words[1];
                     network.RemoteHostScene = words.Length > 2 ? words[2] : Scenes.Lobby;
+                    network.RemoteHostCreatesPlayer = words.Length > 3 && words[3] == "player";
                     break;
                 case "kick-me": network.DisconnectedByRemoteHost(string.Join(' ', words.Skip(1))); break;
                 case "show": Engine.Step(); return Show(true);

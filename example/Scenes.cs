@@ -451,7 +451,9 @@ public static class Scenes
         Set(info.AddComponent<InfoArea>(), "_infoObject", Text("InfoText", null, "Press the chroma keys to pick a chroma.", false).gameObject);
         GameObject sparks = Floor("ParticleActivator", new Vector3(-10, 1, 0), new Vector3(4, 2, 4));
         sparks.GetComponent<BoxCollider>().isTrigger = true;
-        Set(sparks.AddComponent<ParticleActivator>(), "_particleSystems", new[] { Add<ParticleSystem>("Fireworks", sparks.transform) });
+        ParticleSystem fireworks = Add<ParticleSystem>("Fireworks", sparks.transform);
+        fireworks.main.playOnAwake = false;
+        Set(sparks.AddComponent<ParticleActivator>(), "_particleSystems", new[] { fireworks });
         Hud(null);
     }
 }

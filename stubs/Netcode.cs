@@ -113,6 +113,8 @@ namespace Unity.Netcode
         /// <summary>Stand-in for a remote host: a client started at this address connects to it, and it loads this scene for the client.</summary>
         public string RemoteHostAddress { get; set; }
         public string RemoteHostScene { get; set; }
+        /// <summary>Whether that remote host's approval creates the player object of a client that joins it (the player prefab, owned here).</summary>
+        public bool RemoteHostCreatesPlayer { get; set; }
 
         private void Awake()
         {
@@ -173,6 +175,8 @@ namespace Unity.Netcode
             _clients.Add(new NetworkClient { ClientId = LocalClientId });
             OnClientConnectedCallback?.Invoke(LocalClientId);
             if (RemoteHostScene != null) UnityEngine.SceneManagement.SceneManager.LoadScene(RemoteHostScene);
+            if (RemoteHostCreatesPlayer && NetworkConfig.PlayerPrefab != null) // once the scene is loaded
+                Engine.AtEndOfFrame(() => Instantiate(NetworkConfig.PlayerPrefab).GetComponent<NetworkObject>().SpawnAsPlayerObject(LocalClientId));
             return true;
         }
 

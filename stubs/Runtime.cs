@@ -123,12 +123,12 @@ namespace UnityEngine
     public class ParticleSystem : Component
     {
         [NonSerialized] private float _endsAt = -1f;
-        /// <summary>A system plays on Awake, and a play runs for the main module's duration (5 s unless set).</summary>
+        /// <summary>A system plays on Awake unless told not to, and a play runs for the main module's duration (5 s unless set).</summary>
         public bool isPlaying => Time.time < _endsAt;
         public bool isStopped => !isPlaying;
         public void Play() => _endsAt = Time.time + main.duration;
         public void Stop() => _endsAt = -1f;
-        private void Awake() => Play();
+        private void Awake() { if (main.playOnAwake) Play(); }
         [NonSerialized] private MainModule _main;
         public MainModule main => _main ??= new MainModule();
         public ShapeModule shape;
@@ -137,6 +137,7 @@ namespace UnityEngine
         {
             public MinMaxCurve startLifetime { get; set; }
             public float duration { get; set; } = 5f;
+            public bool playOnAwake { get; set; } = true;
             public MinMaxCurve startSpeed { get; set; }
         }
         [Serializable] public struct ShapeModule { public float radius; }

@@ -71,6 +71,25 @@ public class RoundTests
     }
 
     [Fact]
+    public void SpectatorFliesAndOrbitsTheNextAndPreviousFighter()
+    {
+        Boot();
+        Do("remote 127.0.0.1 Practice player", "type NameInput Zed", "type JoinCodeInput 7f000001", "wait 0.1", "click Join", "wait 0.2");
+        SpectatorMovement spectator = Object.FindObjectOfType<SpectatorMovement>();
+        Vector3 start = spectator.transform.position;
+        Do("press fly 0 0 1", "wait 0.5", "release fly");
+        Assert.InRange(spectator.transform.position.z - start.z, 2.5f, 3.5f); // 5 a second
+        PlayerControls[] fighters = Object.FindObjectsOfType<PlayerControls>();
+        Vector3 Orbit(int i) => fighters[i].transform.position + new Vector3(0, 2, -6);
+        Do("press next", "release next");
+        Assert.Equal(Orbit(0), spectator.transform.position);
+        Do("press next", "release next");
+        Assert.Equal(Orbit(1), spectator.transform.position);
+        Do("press previous", "release previous", "press previous", "release previous");
+        Assert.Equal(Orbit(fighters.Length - 1), spectator.transform.position);
+    }
+
+    [Fact]
     public void PracticeMovesFightersSwitchesAndReturns()
     {
         Boot();
@@ -124,6 +143,12 @@ public class TutorialTests
         demo.Teleport(Find("InfoArea").transform.position);
         Do("wait 0.1");
         Assert.True(Find("InfoText").activeSelf);
+        ParticleSystem fireworks = Find("Fireworks").GetComponent<ParticleSystem>();
+        Assert.False(fireworks.isPlaying);
+        demo.Teleport(Find("ParticleActivator").transform.position);
+        Do("wait 0.1");
+        Assert.True(fireworks.isPlaying);
+        Assert.Null(Find("ParticleActivator").GetComponent<ParticleActivator>()); // once
     }
 
     private class Source : IDamageSource
