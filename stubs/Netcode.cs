@@ -1,12 +1,16 @@
 /*
  * Plain stand-in for Netcode for GameObjects: host, server and client roles in one process, with
  * remote machines simulated by calls from the host program (a remote client that asks to join
- * or leaves, a remote host that a client connects to). An RPC is a plain call, run once here.
+ * or leaves, a remote host that a client connects to). An RPC is a plain call, run once here,
+ * except one that a client sends to a server that is not in this process: that one is printed, not
+ * run (Netcode rewrites RPC methods when it builds; here they are patched when a client starts).
  * Nothing goes over a network.
  */
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using HarmonyLib;
 using UnityEngine;
 
 namespace Unity.Netcode
@@ -162,6 +166,7 @@ namespace Unity.Netcode
         public bool StartClient()
         {
             if (IsListening) return false;
+            PatchServerRpcs();
             DisconnectReason = null;
             IsClient = true;
             LocalClientId = _nextClientId++;
@@ -179,6 +184,30 @@ namespace Unity.Netcode
                 Engine.AtEndOfFrame(() => Instantiate(NetworkConfig.PlayerPrefab).GetComponent<NetworkObject>().SpawnAsPlayerObject(LocalClientId));
             return true;
         }
+
+        private static Harmony _rpcPatches;
+
+        private static void PatchServerRpcs()
+        {
+            if (_rpcPatches != null) return;
+            _rpcPatches = new Harmony("stand-in.rpc");
+            HarmonyMethod prefix = new(typeof(NetworkManager).GetMethod(nameof(SendToServer), BindingFlags.Static | BindingFlags.NonPublic));
+            foreach (Type type in AppDomain.CurrentDomain.GetAssemblies()
+                .Where(a => a.GetReferencedAssemblies().Any(r => r.Name == "UnityStandIn")).SelectMany(a => a.GetTypes()).Where(t => t.IsSubclassOf(typeof(NetworkBehaviour))))
+                foreach (MethodInfo method in type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if (method.GetCustomAttribute<RpcAttribute>()?.SendTo == SendTo.Server) _rpcPatches.Patch(method, prefix);
+        }
+
+        private static bool SendToServer(NetworkBehaviour __instance, object[] __args, MethodBase __originalMethod)
+        {
+            if (__instance.IsServer) return true;
+            string sent = $"to the server: {__instance.GetType().Name}.{__originalMethod.Name}({string.Join(", ", __args)})";
+            if (sent != _lastSent) Console.WriteLine(sent); // a call repeated every frame is printed once
+            _lastSent = sent;
+            return false;
+        }
+
+        private static string _lastSent;
 
         /// <summary>Stand-in for a remote host that disconnects this client with a reason.</summary>
         public void DisconnectedByRemoteHost(string reason)
