@@ -289,6 +289,9 @@ public static class Scenes
     private static void BuildGameMap()
     {
         Floor("Floor", new Vector3(0, -0.5f, 0), new Vector3(100, 1, 100));
+        foreach ((string name, Vector3 at, Vector3 size) in new[] { ("WallNorth", new Vector3(0, 3, 50), new Vector3(100, 6, 1)), ("WallSouth", new Vector3(0, 3, -50), new Vector3(100, 6, 1)),
+            ("WallEast", new Vector3(50, 3, 0), new Vector3(1, 6, 100)), ("WallWest", new Vector3(-50, 3, 0), new Vector3(1, 6, 100)) })
+            Floor(name, at, size);
         Add<DeathPlane>("DeathPlane").transform.position = Vector3.down * 20f;
         GameObject round = Obj("Round", null, true, typeof(NetworkObject));
         RoundManager manager = round.AddComponent<RoundManager>();

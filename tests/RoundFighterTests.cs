@@ -140,6 +140,10 @@ public class TutorialTests
         Do("wait 1");
         demo.ProcessDamage(3, Chroma.Quick, 0, new Source());
         Assert.Equal(demo.MaxHealth - 3, demo.Health.Value);
+        demo.ProcessDamage(demo.MaxHealth, Chroma.Quick, 0, new Source());
+        Assert.Equal(PlayerControls.FrameTime * 16, demo.State.StateDuration, 3); // the tutorial's own death
+        Do("wait 6");
+        Assert.Equal(("Idle", demo.MaxHealth), (demo.State.StateName, demo.Health.Value));
         demo.Teleport(Find("InfoArea").transform.position);
         Do("wait 0.1");
         Assert.True(Find("InfoText").activeSelf);
