@@ -414,15 +414,18 @@ public static class Scenes
         Floor("Floor", new Vector3(0, -0.5f, 0), new Vector3(100, 1, 100));
         Add<DeathPlane>("DeathPlane").transform.position = Vector3.down * 20f;
         // The dummies come first, so that their Start has run when the practice manager moves them.
+        // They face east like the spawn, so their drift band (60 to 120) does not cross north.
         foreach ((string name, Chroma mode, Chroma destroy, float x) in new[] { ("QuickDummy", Chroma.Quick, Chroma.Heavy, -5f), ("HeavyDummy", Chroma.Heavy, Chroma.Parry, 5f) })
         {
-            DummyControls controls = Object.Instantiate(Fighter("Dummy"), new Vector3(x, 0, 10), Quaternion.identity).GetComponent<DummyControls>();
+            DummyControls controls = Object.Instantiate(Fighter("Dummy"), new Vector3(x, 0, 10), Quaternion.Euler(0, 90, 0)).GetComponent<DummyControls>();
             controls.name = name;
-            Set(Set(Set(Set(controls, "_mode", mode), "_instantDestroy", destroy), "_maxRestFrames", 60), "_maxDrift", 30f);
+            Set(Set(Set(Set(controls, "_mode", mode), "_instantDestroy", destroy), "_maxRestFrames", 10), "_maxDrift", 30f);
         }
         GameObject root = Obj("Practice", null, true, typeof(NetworkObject));
         PracticeManager practice = root.AddComponent<PracticeManager>();
-        Set(Set(practice, "_spawn", Obj("Spawn").transform), "_lobbyScene", Lobby);
+        Transform spawn = Obj("Spawn").transform;
+        spawn.rotation = Quaternion.Euler(0, 90, 0);
+        Set(Set(practice, "_spawn", spawn), "_lobbyScene", Lobby);
         Set(practice, "_characters", _fighters.Select(Fighter).ToArray());
         Set(practice, "_switchButtons", _fighters.Select(f => Button("Switch" + f, null, null)).ToArray());
         Set(practice, "_returnButton", Button("Return", null, practice.ReturnToLobby, false).gameObject);

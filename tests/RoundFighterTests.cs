@@ -104,17 +104,25 @@ public class RoundTests
     }
 
     [Fact]
-    public void TrainingDummyOnlyDiesToItsInstantDestroyChroma()
+    public void TrainingDummyAttacksDriftsAndOnlyDiesToItsInstantDestroyChroma()
     {
         Boot();
         Do("type NameInput Alice", "click Host", "wait 0.1", "click StartPractice", "wait 0.2");
-        DummyControls dummy = Object.FindObjectsOfType<DummyControls>().First(d => d.name == "QuickDummy");
+        DummyControls dummy = Object.FindObjectsOfType<DummyControls>().First(d => d.name == "HeavyDummy");
         PlayerControls alice = Fighter(0);
-        Engine.Run(3f);
+        var states = new System.Collections.Generic.HashSet<string>();
+        for (int i = 0; i < 150; i++)
+        {
+            Engine.Step();
+            states.Add(dummy.State.StateName);
+            Assert.InRange(dummy.transform.rotation.eulerAngles.y, 59.5f, 120.5f); // inside its drift band
+        }
+        Assert.Contains("HeavyAttacking", states);
         Assert.Equal(12, dummy.Health.Value);
-        dummy.ProcessDamage(5, Chroma.Quick, 0, alice);
+        dummy.ProcessDamage(5, Chroma.Heavy, 0, alice);
         Assert.Equal(12, dummy.Health.Value);
-        dummy.ProcessDamage(1, Chroma.Heavy, 0, alice);
+        Assert.NotEqual("Dead", dummy.State.StateName);
+        dummy.ProcessDamage(1, Chroma.Parry, 0, alice);
         Assert.Equal("Dead", dummy.State.StateName);
     }
 }
@@ -212,12 +220,16 @@ public class FighterTests
     }
 
     [Fact]
-    public void FallingBelowTheDeathPlaneRespawns()
+    public void FallingBelowTheDeathPlaneRespawnsOrFlingsUp()
     {
         (PlayerControls alice, _) = Duel("Spark");
         alice.Teleport(new Vector3(0, -30, 0));
         Do("wait 2");
         Assert.Equal(alice.SpawnPoint.position.x, alice.transform.position.x, 1);
+        alice.SpawnPoint = null;
+        alice.Teleport(new Vector3(0, -30, 0));
+        Do("wait 0.4");
+        Assert.True(alice.transform.position.y > -20f); // flung back up
     }
 
     [Fact]
