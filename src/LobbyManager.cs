@@ -173,9 +173,9 @@ public class LobbyManager : NetworkBehaviour
     }
 
     /// <summary>
-    /// Sent to every peer except the caller; the server calls it after each roster change.
+    /// Sent to every peer, the caller included; the server calls it after each roster change.
     /// </summary>
-    [Rpc(SendTo.NotMe)]
+    [Rpc(SendTo.Everyone)]
     private void ResyncTeamsRPC(TeamedPlayer[] black, TeamedPlayer[] white, bool forceRefresh = false)
     {
         if (black == null)

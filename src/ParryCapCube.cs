@@ -47,7 +47,7 @@ public class ParryCapCube : CaptureCube
         }
     }
 
-    [Rpc(SendTo.NotMe)]
+    [Rpc(SendTo.Everyone)]
     private void DestroyedRPC()
     {
         // Skips the effect when no network session is listening.
@@ -57,7 +57,7 @@ public class ParryCapCube : CaptureCube
         Instantiate(_destroyParticles, transform.position, transform.rotation);
     }
     
-    [Rpc(SendTo.NotMe)]
+    [Rpc(SendTo.Everyone)]
     private void CounterPulseRPC()
     {
         if (NetworkManager == null || !NetworkManager.IsListening) {

@@ -67,7 +67,7 @@ public class QuickCapCube : CaptureCube
         }
     }
 
-    [Rpc(SendTo.NotMe)]
+    [Rpc(SendTo.Everyone)]
     private void PulseRPC()
     {
         if (NetworkManager == null || !NetworkManager.IsListening) {
@@ -76,7 +76,7 @@ public class QuickCapCube : CaptureCube
         Instantiate(_pulseParticles, transform.position, transform.rotation);
     }
     
-    [Rpc(SendTo.NotMe)]
+    [Rpc(SendTo.Everyone)]
     private void DestroyedRPC()
     {
         if (NetworkManager == null || !NetworkManager.IsListening) {

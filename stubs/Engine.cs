@@ -19,14 +19,6 @@ namespace UnityEngine
         public static float time { get; internal set; }
     }
 
-    public static class Debug
-    {
-        public static void Log(object message) => Console.WriteLine(message);
-        public static void LogWarning(object message) => Console.WriteLine("warning: " + message);
-        public static void LogError(object message) => Console.Error.WriteLine("error: " + message);
-        public static void LogException(Exception e) => Console.Error.WriteLine("exception: " + e);
-    }
-
     public static class Engine
     {
         public const float StepTime = 0.02f;
@@ -97,7 +89,7 @@ namespace UnityEngine
             {
                 Exception inner = e is TargetInvocationException t && t.InnerException != null ? t.InnerException : e;
                 Errors.Add(inner);
-                Debug.LogException(inner);
+                Console.Error.WriteLine("exception: " + inner);
             }
         }
 
@@ -181,7 +173,7 @@ namespace UnityEngine
 
         private static GameObject CloneObject(GameObject source, Dictionary<Object, Object> map)
         {
-            GameObject go = new(source.name, source.transform is RectTransform ? new[] { typeof(RectTransform) } : new Type[0]) { layer = source.layer, tag = source.tag };
+            GameObject go = new(source.name, source.transform is RectTransform ? new[] { typeof(RectTransform) } : new Type[0]) { layer = source.layer };
             go._active = source._active;
             go._asset = true; // no messages until the whole copy is built
             map[source] = go;

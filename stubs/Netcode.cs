@@ -3,7 +3,8 @@
  * remote machines simulated by calls from the host program (a remote client that asks to join
  * or leaves, a remote host that a client connects to). An RPC is a plain call, run once here,
  * except one that a client sends to a server that is not in this process: that one is printed, not
- * run (Netcode rewrites RPC methods when it builds; here they are patched when a client starts).
+ * run, and a NotMe one, which skips the peer that calls it (Netcode rewrites RPC methods when it
+ * builds; here they are patched when a peer starts).
  * Nothing goes over a network.
  */
 using System;
@@ -54,7 +55,6 @@ namespace Unity.Netcode
     public class NetworkClient
     {
         public ulong ClientId { get; internal set; }
-        public NetworkObject PlayerObject { get; internal set; }
     }
 
     [Serializable]
@@ -146,6 +146,7 @@ namespace Unity.Netcode
         public bool StartServer()
         {
             if (IsListening) return false;
+            PatchRpcs();
             DisconnectReason = null;
             IsServer = true;
             LocalClientId = 0;
@@ -166,7 +167,7 @@ namespace Unity.Netcode
         public bool StartClient()
         {
             if (IsListening) return false;
-            PatchServerRpcs();
+            PatchRpcs();
             DisconnectReason = null;
             IsClient = true;
             LocalClientId = _nextClientId++;
@@ -187,16 +188,24 @@ namespace Unity.Netcode
 
         private static Harmony _rpcPatches;
 
-        private static void PatchServerRpcs()
+        private static void PatchRpcs()
         {
             if (_rpcPatches != null) return;
             _rpcPatches = new Harmony("stand-in.rpc");
-            HarmonyMethod prefix = new(typeof(NetworkManager).GetMethod(nameof(SendToServer), BindingFlags.Static | BindingFlags.NonPublic));
+            HarmonyMethod toServer = new(typeof(NetworkManager).GetMethod(nameof(SendToServer), BindingFlags.Static | BindingFlags.NonPublic));
+            HarmonyMethod notMe = new(typeof(NetworkManager).GetMethod(nameof(SkipCaller), BindingFlags.Static | BindingFlags.NonPublic));
             foreach (Type type in AppDomain.CurrentDomain.GetAssemblies()
                 .Where(a => a.GetReferencedAssemblies().Any(r => r.Name == "UnityStandIn")).SelectMany(a => a.GetTypes()).Where(t => t.IsSubclassOf(typeof(NetworkBehaviour))))
                 foreach (MethodInfo method in type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (method.GetCustomAttribute<RpcAttribute>()?.SendTo == SendTo.Server) _rpcPatches.Patch(method, prefix);
+                    switch (method.GetCustomAttribute<RpcAttribute>()?.SendTo)
+                    {
+                        case SendTo.Server: _rpcPatches.Patch(method, toServer); break;
+                        case SendTo.NotMe: _rpcPatches.Patch(method, notMe); break;
+                    }
         }
+
+        // The other peers that a NotMe RPC reaches are not in this process.
+        private static bool SkipCaller() => false;
 
         private static bool SendToServer(NetworkBehaviour __instance, object[] __args, MethodBase __originalMethod)
         {
@@ -276,8 +285,6 @@ namespace Unity.Netcode
 
     public sealed class NetworkObject : MonoBehaviour
     {
-        private static ulong _nextId = 1;
-        public ulong NetworkObjectId { get; private set; }
         public ulong OwnerClientId { get; private set; }
         public bool IsSpawned { get; private set; }
         public bool IsPlayerObject { get; private set; }
@@ -285,18 +292,12 @@ namespace Unity.Netcode
 
         public void Spawn(bool destroyWithScene = false) => SpawnInternal(0, false, destroyWithScene);
 
-        public void SpawnAsPlayerObject(ulong clientId, bool destroyWithScene = false)
-        {
-            SpawnInternal(clientId, true, destroyWithScene);
-            NetworkClient client = NetworkManager.Singleton.ConnectedClientsList.FirstOrDefault(c => c.ClientId == clientId);
-            if (client != null) client.PlayerObject = this;
-        }
+        public void SpawnAsPlayerObject(ulong clientId, bool destroyWithScene = false) => SpawnInternal(clientId, true, destroyWithScene);
 
         internal void SpawnInternal(ulong owner, bool player, bool destroyWithScene)
         {
             NetworkManager manager = NetworkManager.Singleton;
             if (IsSpawned || manager == null || !manager.IsListening) return;
-            NetworkObjectId = _nextId++;
             OwnerClientId = owner;
             IsPlayerObject = player;
             IsSpawned = true;
@@ -363,9 +364,8 @@ namespace Unity.Netcode.Transports.UTP
         public struct ConnectionAddressData
         {
             public string Address;
-            public ushort Port;
         }
 
-        public ConnectionAddressData ConnectionData = new() { Address = "127.0.0.1", Port = 7777 };
+        public ConnectionAddressData ConnectionData = new() { Address = "127.0.0.1" };
     }
 }

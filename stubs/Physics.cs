@@ -82,7 +82,6 @@ namespace UnityEngine
         }
     }
 
-    public class Rigidbody : Component { }
 
     public struct RaycastHit
     {

@@ -13,7 +13,6 @@ namespace UnityEngine.Events
     {
         private readonly List<Action> _listeners = new();
         public void AddListener(Action call) => _listeners.Add(call);
-        public void RemoveListener(Action call) => _listeners.Remove(call);
         public void Invoke() { foreach (Action call in _listeners.ToArray()) call(); }
     }
 
@@ -22,7 +21,6 @@ namespace UnityEngine.Events
     {
         private readonly List<Action<T>> _listeners = new();
         public void AddListener(Action<T> call) => _listeners.Add(call);
-        public void RemoveListener(Action<T> call) => _listeners.Remove(call);
         public void Invoke(T value) { foreach (Action<T> call in _listeners.ToArray()) call(value); }
     }
 }
@@ -39,13 +37,9 @@ namespace UnityEngine.UI
     public class Image : Graphic
     {
         public Sprite sprite;
-        public float fillAmount = 1f;
     }
 
-    public class Selectable : MonoBehaviour
-    {
-        public bool interactable = true;
-    }
+    public class Selectable : MonoBehaviour { }
 
     public class Button : Selectable
     {
@@ -94,7 +88,6 @@ namespace TMPro
         public UnityEvent<string> onEndEdit = new();
         public UnityEvent<string> onSubmit = new();
         [SerializeField] private string _text = "";
-        public int caretPosition { get; private set; }
 
         /// <summary>A change raises onValueChanged, as typing and setting the text do in Unity.</summary>
         public string text
@@ -109,7 +102,7 @@ namespace TMPro
             }
         }
 
-        public void MoveTextEnd(bool shift) => caretPosition = _text.Length;
+        public void MoveTextEnd(bool shift) { }
     }
 }
 
@@ -135,7 +128,6 @@ namespace UnityEngine.InputSystem
 
         public string name { get; }
         public bool enabled { get; private set; }
-        public bool IsPressed() => _pressed;
         public event Action<CallbackContext> started;
         public event Action<CallbackContext> performed;
         public event Action<CallbackContext> canceled;
