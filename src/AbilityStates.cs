@@ -31,11 +31,12 @@ public class AbilityStates : MonoBehaviour
     }
 
     /// <summary>
-    /// This runs from the first tick, even before IconsSetup, so PlayerControls.Self must already
-    /// exist and the inspector icon set is used until replaced.
+    /// This runs from the first tick, even before IconsSetup, so the inspector icon set is used
+    /// until replaced; ticks with no local player (spectator, dedicated server) are skipped.
     /// </summary>
     private void FixedUpdate()
     {
+        if (PlayerControls.Self == null) return;
         // With no chroma selected the icon is hidden, although its sprite and colour are still
         // updated below.
         if (PlayerControls.Self.SelectedChroma == Chroma.None)

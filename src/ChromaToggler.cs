@@ -12,6 +12,7 @@ public class ChromaToggler : MonoBehaviour
 
     void FixedUpdate()
     {
+        if (PlayerControls.Self == null) return;
         _whenCorrect.SetActive(PlayerControls.Self.SelectedChroma == _correctChroma);
         _whenIncorrect.SetActive(!_whenCorrect.activeSelf);
     }

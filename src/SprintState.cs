@@ -24,6 +24,7 @@ public class SprintState : MonoBehaviour
     }
     private void FixedUpdate()
     {
+        if (PlayerControls.Self == null) return;
         if(PlayerControls.Self.SprintCharge.Value > 0f && !_stateArea.activeSelf)
         {
             _stateArea.SetActive(true);
