@@ -1,7 +1,8 @@
 /*
- * Plain stand-in for the Unity engine: physics as axis-aligned boxes. Colliders report bounds,
- * overlap and cast queries return colliders nearest first, a CharacterController slides against
- * solid colliders and stands on them, and trigger enter/exit messages are sent on each fixed step.
+ * Plain stand-in for the Unity engine: physics as axis-aligned boxes. Colliders report bounds (the
+ * box around a turned collider), overlap and cast queries return colliders nearest first, a
+ * CharacterController slides against solid colliders and stands on them, and trigger enter/exit
+ * messages are sent on each fixed step.
  */
 using System;
 using System.Collections.Generic;
@@ -37,7 +38,16 @@ namespace UnityEngine
         public bool enabled = true;
         public Vector3 center;
         protected abstract Vector3 Size { get; }
-        public Bounds bounds => new(transform.TransformPoint(center), Vector3.Scale(Size, Abs(transform.lossyScale)));
+        /// <summary>The axis-aligned box around the turned one.</summary>
+        public Bounds bounds
+        {
+            get
+            {
+                Vector3 size = Vector3.Scale(Size, Abs(transform.lossyScale));
+                Quaternion turn = transform.rotation;
+                return new(transform.TransformPoint(center), Abs(turn * Vector3.right) * size.x + Abs(turn * Vector3.up) * size.y + Abs(turn * Vector3.forward) * size.z);
+            }
+        }
         private static Vector3 Abs(Vector3 v) => new(MathF.Abs(v.x), MathF.Abs(v.y), MathF.Abs(v.z));
         public Vector3 ClosestPointOnBounds(Vector3 p) => bounds.ClosestPoint(p);
     }

@@ -44,9 +44,12 @@ public class MoveTests
         alice.ProcessDamage(1, Chroma.Quick, 0, bob);
         Assert.Equal(bob.MaxHealth - 4, bob.Health.Value);
         Assert.Equal(alice.MaxHealth, alice.Health.Value);
-        Do("wait 2", "press special", "release special", "wait 1");
+        Do("press look 90 0", "release look", "wait 2", "press special", "release special", "wait 1");
         CrystalWall wall = Object.FindObjectOfType<CrystalWall>();
         Assert.True(wall != null);
+        Bounds box = wall.GetComponent<BoxCollider>().bounds; // across her path, in front of her, not under her
+        Assert.True(Mathf.Abs(Vector3.Dot(box.max - box.min, alice.transform.forward)) < 2f && Vector3.Dot(box.center - alice.transform.position, alice.transform.forward) > 1f);
+        Assert.Equal(0f, alice.transform.position.y, 2);
         Assert.True(alice.transform.Cast<Transform>().First(t => t.name == "FootCrystalLeft").localScale.y < 1f);
         Do("press special", "release special", "wait 1");
         Assert.Single(Object.FindObjectsOfType<CrystalWall>()); // still cooling down
