@@ -98,8 +98,10 @@ public static class Scenes
 
     private static void BuildMainMenu()
     {
-        MenuManager menu = Add<MenuManager>("Menu");
+        // The name field starts before the menu, so that its reverter keeps white to fade a refusal's black flag back to.
         TMP_InputField name = Obj("NameInput", null, true, typeof(Image), typeof(TMP_InputField)).GetComponent<TMP_InputField>();
+        Set(name.gameObject.AddComponent<ColorReverter>(), "_revertSpeed", 5f);
+        MenuManager menu = Add<MenuManager>("Menu");
         TMP_InputField code = Add<TMP_InputField>("JoinCodeInput");
         Set(Set(Set(Set(Set(menu, "_nameInput", name), "_joinCodeInput", code), "_errorOutput", Text("ErrorText", null)), "_hostedScene", Lobby), "_tutorialScene", Tutorial);
         name.onValueChanged.AddListener(menu.OnEnterName);
@@ -150,9 +152,10 @@ public static class Scenes
                 return slot;
             }).ToArray());
         Set(lobby, "_startButton", Button("StartRound", null, lobby.EnterRound, false).gameObject);
-        Button("StartPractice", null, lobby.EnterPractice);
         Button("Leave", null, lobby.LeaveLobby);
-        Set(lobby, "_hostWaitText", Text("HostWait", null, "Start when both teams are ready.", false).gameObject);
+        TMP_Text hostWait = Text("HostWait", null, "Start when both teams are ready.", false);
+        Set(lobby, "_hostWaitText", hostWait.gameObject);
+        Button("StartPractice", hostWait.transform, lobby.EnterPractice); // only the server sees it
         Set(lobby, "_clientWaitText", Text("ClientWait", null, "Waiting for the host to start.", false).gameObject);
         GameObject settings = Obj("ServerSettings", null, false);
         Text("ServerNote", settings.transform, "Dedicated server");
@@ -162,7 +165,7 @@ public static class Scenes
         Set(Add<MusicTrigger>("LobbyMusic"), "_triggeredTrack", "Lobby");
     }
 
-    /// <summary>A fighter prefab: network object, controller, the fighter class with its actions, limbs, meshes, camera target, label and marker.</summary>
+    /// <summary>A fighter prefab: network object, controller, the fighter class with its actions, limbs, meshes, camera target, label and marker (a dummy has no camera or label).</summary>
     public static GameObject Fighter(string fighter)
     {
         if (_prefabs.TryGetValue(fighter, out GameObject made)) return made;
@@ -184,8 +187,8 @@ public static class Scenes
             string[] abilities = _abilities[pc is CrystalControls ? "Crystal" : fighter];
             Set(Set(ui, "AbilityIcons", Chromas(c => new Sprite { name = fighter + c })), "AbilityNames", Chromas(c => abilities[(int)Enum.Parse<Chroma>(c)]));
             Set(Set(ui, "AbilityInfo", Chromas(c => $"{abilities[(int)Enum.Parse<Chroma>(c)]}: {c} chroma")), "SprintMax", 4f);
+            Obj("Label", go.transform, true, typeof(TextMeshPro), typeof(PlayerName), typeof(CameraAligner)); // nor a player's name
         }
-        Obj("Label", go.transform, true, typeof(TextMeshPro), typeof(PlayerName), typeof(CameraAligner));
         TeamMarker marker = Add<TeamMarker>("Marker", go.transform);
         Set(Set(Set(marker, "_markerRenderer", marker.gameObject.AddComponent<Image>()), "_screenDist", 1f), "_baseSize", 1f);
         if (pc is CrystalControls)
@@ -264,7 +267,7 @@ public static class Scenes
         return Engine.MakePrefab(go);
     }
 
-    private static GameObject Effect(string name) => Engine.MakePrefab(new GameObject(name, typeof(ParticleSystem)));
+    private static GameObject Effect(string name) => Engine.MakePrefab(new GameObject(name, typeof(ParticleSystem), typeof(ParticleExpiration)));
 
     /// <summary>The player prefab for a late joiner: a flying camera rig.</summary>
     private static GameObject Spectator()
@@ -303,6 +306,16 @@ public static class Scenes
         GameObject victory = Obj("Victory");
         Set(Set(victory.AddComponent<VictoryDisplay>(), "_winDisplay", Text("WinText", victory.transform)), "_teamDisplay", Text("TeamText", victory.transform));
         Set(Set(victory.GetComponent<VictoryDisplay>(), "_whiteOutline", new Material { name = "WhiteOutline" }), "_blackOutline", new Material { name = "BlackOutline" });
+        HudAndPause();
+        Obstacle<SingleObstacle>("QuickObstacle", Chroma.Quick, new Vector3(0, 1, 15));
+        Retaliating(new Vector3(0, 1, -15));
+        RailCart();
+        Set(Add<MusicTrigger>("RoundMusic"), "_triggeredTrack", "Round");
+    }
+
+    /// <summary>The combat HUD and the pause menu that the menu key swaps with it: leave button, settings panel and a tip.</summary>
+    private static void HudAndPause()
+    {
         GameObject combat = Obj("CombatDisplay"), pauseMenu = Obj("PauseDisplay", null, false);
         Hud(combat.transform);
         PauseMenu pause = Add<PauseMenu>("Pause");
@@ -313,11 +326,11 @@ public static class Scenes
         Settings(settings.transform);
         TMP_Text tip = Text("Tip", pauseMenu.transform);
         Set(Set(tip.gameObject.AddComponent<RandomText>(), "_prefix", "Tip: "), "_texts", new[] { "Heavy breaks parry.", "Parry counters quick.", "Quick staggers heavy." });
-        Obstacle<SingleObstacle>("QuickObstacle", Chroma.Quick, new Vector3(0, 1, 15));
-        Set(Set(Set(Obstacle<RetaliatingObstacle>("ParryObstacle", Chroma.Parry, new Vector3(0, 1, -15)), "_incorrect", Chroma.Quick), "_retaliate", Effect("Retaliate")), "_attackSize", new Vector3(4, 3, 4));
-        RailCart();
-        Set(Add<MusicTrigger>("RoundMusic"), "_triggeredTrack", "Round");
     }
+
+    /// <summary>An obstacle that parry breaks and that hits back at a quick hit.</summary>
+    private static void Retaliating(Vector3 position) =>
+        Set(Set(Set(Obstacle<RetaliatingObstacle>("ParryObstacle", Chroma.Parry, position), "_incorrect", Chroma.Quick), "_retaliate", Effect("Retaliate")), "_attackSize", new Vector3(4, 3, 4));
 
     private static T Obstacle<T>(string name, Chroma vulnerable, Vector3 position) where T : SingleObstacle
     {
@@ -348,7 +361,9 @@ public static class Scenes
         {
             TrainBumper bumper = Obj(name, cart.transform, true, typeof(ParticleSystem)).AddComponent<TrainBumper>();
             bumper.transform.localPosition = new Vector3(x, 1, 0);
-            Set(Set(Set(bumper, "_counter", Chroma.Parry), "_attackSize", new Vector3(1, 2, 3)), "_onBack", x < 0);
+            BoxCollider box = bumper.gameObject.AddComponent<BoxCollider>();
+            (box.isTrigger, box.size) = (true, new Vector3(1, 2, 3)); // its attack box
+            Set(Set(Set(bumper, "_counter", Chroma.Parry), "_attackSize", box.size), "_onBack", x < 0);
             Set(Set(Set(bumper, "_perDamage", 0.2f), "_perStagger", 0.1f), "_objectDamageMult", 2);
         }
     }
@@ -375,7 +390,6 @@ public static class Scenes
         Set(Set(Set(Set(gui, "HealthBar", health), "AbilityStates", states), "AbilityText", text), "SprintState", sprint);
         Set(Add<ChromaAlternator>("ChromaDisplay", hud), "_alternates", Chromas(c => Obj(c + "Selected", hud, false)));
         Set(Set(Set(Add<ChromaToggler>("ParryHint", hud), "_correctChroma", Chroma.Parry), "_whenCorrect", Text("ParryReady", hud, "Parry ready").gameObject), "_whenIncorrect", Text("ParryNotReady", hud, "Select parry").gameObject);
-        Set(Rect("DamageFlash", hud, 1920, 1080).gameObject.AddComponent<ColorReverter>(), "_revertSpeed", 5f);
     }
 
     private static RectTransform Rect(string name, Transform parent, float width, float height, bool active = true)
@@ -433,7 +447,7 @@ public static class Scenes
         respawner.transform.position = new Vector3(0, 0, 20);
         CapturePillar pillar = Pillar("PracticePillar", false, Vector3.zero);
         Set(Set(respawner.AddComponent<PillarRespawner>(), "_prefab", Engine.MakePrefab(pillar.gameObject)), "_delay", 3f);
-        Hud(null);
+        HudAndPause();
     }
 
     private static void BuildTutorial()
@@ -460,6 +474,7 @@ public static class Scenes
         ParticleSystem fireworks = Add<ParticleSystem>("Fireworks", sparks.transform);
         fireworks.main.playOnAwake = false;
         Set(sparks.AddComponent<ParticleActivator>(), "_particleSystems", new[] { fireworks });
-        Hud(null);
+        Retaliating(new Vector3(-4, 1, 4)); // beside the path to the first zone
+        HudAndPause();
     }
 }

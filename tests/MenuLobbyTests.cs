@@ -63,7 +63,7 @@ public class MenuTests
     {
         Boot();
         Do("click Host");
-        Assert.Equal(Color.black, Find("NameInput").GetComponent<Image>().color);
+        Assert.True(Find("NameInput").GetComponent<Image>().color.r < 0.5f); // flagged, fading back
         Assert.False(Net.IsListening);
         Do("type NameInput Alice", "click Host", "wait 0.1");
         Assert.True(Net.IsHost);
@@ -103,10 +103,14 @@ public class MenuTests
         Boot();
         Do("remote 127.0.0.1", "type NameInput Carol", "type JoinCodeInput 7f000001", "wait 0.1", "click Join", "wait 0.1");
         Assert.True(Find("ClientWait").activeSelf);
+        Assert.False(Find("StartPractice").activeInHierarchy); // only the server sees it
         Do("kick-me This name is already taken, try something more creative!", "wait 0.1");
         Assert.Equal("MainMenu", Scene);
         Assert.Contains("already taken", Find("ErrorText").GetComponent<TMP_Text>().text);
-        Assert.Equal(Color.black, Find("NameInput").GetComponent<Image>().color);
+        Image field = Find("NameInput").GetComponent<Image>();
+        Assert.True(field.color.r < 0.9f);
+        Do("wait 2");
+        Assert.Equal(1f, field.color.r, 2); // faded back
     }
 }
 

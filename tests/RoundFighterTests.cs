@@ -118,6 +118,7 @@ public class RoundTests
             Assert.InRange(dummy.transform.rotation.eulerAngles.y, 59.5f, 120.5f); // inside its drift band
         }
         Assert.Contains("HeavyAttacking", states);
+        Assert.Null(dummy.GetComponentInChildren<PlayerName>()); // no player's name
         Assert.Equal(12, dummy.Health.Value);
         dummy.ProcessDamage(5, Chroma.Heavy, 0, alice);
         Assert.Equal(12, dummy.Health.Value);
@@ -144,11 +145,15 @@ public class TutorialTests
         demo.Teleport(Find("UnlockQuick").transform.position);
         Do("wait 0.1", "release attack", "press attack", "wait 0.05");
         Assert.Equal("QuickAttacking", demo.State.StateName);
+        Vector3 hazard = Find("ParryObstacle").transform.position + new Vector3(0, -1, -2);
+        void HitTheHazard() { demo.Teleport(hazard, Quaternion.identity); Do("wait 0.7", "release attack", "press attack", "wait 0.2"); } // it hits back
+        HitTheHazard();
+        Assert.Equal(("Stagger", demo.MaxHealth), (demo.State.StateName, demo.Health.Value));
         demo.Teleport(Find("UnlockVoid").transform.position);
         Do("wait 1");
-        demo.ProcessDamage(3, Chroma.Quick, 0, new Source());
-        Assert.Equal(demo.MaxHealth - 3, demo.Health.Value);
-        demo.ProcessDamage(demo.MaxHealth, Chroma.Quick, 0, new Source());
+        HitTheHazard();
+        Assert.Equal(demo.MaxHealth - 2, demo.Health.Value);
+        for (int i = 0; i < 6; i++) HitTheHazard();
         Assert.Equal(PlayerControls.FrameTime * 16, demo.State.StateDuration, 3); // the tutorial's own death
         Do("wait 6");
         Assert.Equal(("Idle", demo.MaxHealth), (demo.State.StateName, demo.Health.Value));

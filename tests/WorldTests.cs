@@ -29,6 +29,9 @@ public class WorldTests
         Do("wait 0.5");
         Assert.Equal(alice.MaxHealth - 2, alice.Health.Value);
         Assert.True(parry != null);
+        Assert.NotNull(Find("QuickObstacleBreak(Clone)"));
+        Do("wait 5");
+        Assert.Null(Find("QuickObstacleBreak(Clone)")); // the effect expires
     }
 
     [Fact]
@@ -59,20 +62,22 @@ public class WorldTests
     [Fact]
     public void RailCartLeverFlipsAndParriesPushBack()
     {
-        Duel("Spark");
+        (PlayerControls alice, _) = Duel("Spark");
         TrainMovement cart = Object.FindObjectOfType<TrainMovement>();
         TrainReciever handbar = Find("Handbar").GetComponent<TrainReciever>(), lever = Find("Lever").GetComponent<TrainReciever>();
         TrainBumper bumper = Find("BackBumper").GetComponent<TrainBumper>();
         handbar.ProcessDamage(9, Chroma.Quick, 4, bumper);
         Assert.Equal(0f, cart.Propulsion);
+        alice.Teleport(bumper.transform.position - cart.transform.right * 1.5f + Vector3.down, Quaternion.LookRotation(cart.transform.right, Vector3.up));
+        Press("parry", "attack");
+        alice.ProcessDamage(1, Chroma.Quick, 0, bumper); // her counter meets the bumper
+        Assert.Equal(-0.2f, cart.Propulsion, 3);
         handbar.ProcessDamage(0, Chroma.Heavy, 4, bumper);
-        Assert.Equal(0.4f, cart.Propulsion, 3);
-        bumper.ProcessDamage(1, Chroma.Parry, 0, bumper);
-        Assert.Equal(0.3f, cart.Propulsion, 3);
+        Assert.Equal(0.2f, cart.Propulsion, 3);
         lever.ProcessDamage(0, Chroma.Quick, 0, bumper);
-        Assert.Equal(0.15f, cart.Propulsion, 3); // braked
+        Assert.Equal(0.1f, cart.Propulsion, 3); // braked
         handbar.ProcessDamage(0, Chroma.Heavy, 2, bumper);
-        Assert.Equal(-0.05f, cart.Propulsion, 3); // pulls the other way now
+        Assert.Equal(-0.1f, cart.Propulsion, 3); // pulls the other way now
         Assert.Equal(30f, Find("Lever").transform.localRotation.eulerAngles.z, 1);
     }
 
@@ -138,6 +143,10 @@ public class WorldTests
         Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
         Do("press menu", "release menu", "click LeaveRound", "wait 0.1");
         Assert.Equal("MainMenu", Scene);
+        Do("click Host", "wait 0.1", "click StartPractice", "wait 0.2", "press look 30 0", "release look");
+        Assert.Equal(30f, Fighter(0).GetComponent<CameraTarget>().CurrentAxis.x); // the menu left open in the round is closed here
+        Do("press menu", "release menu", "click LeaveRound", "wait 0.1", "click Tutorial", "wait 0.2", "press menu", "release menu", "click LeaveRound", "wait 0.1");
+        Assert.Equal("MainMenu", Scene); // left the tutorial
     }
 
     [Fact]
@@ -179,10 +188,10 @@ public class WorldTests
         Vector3 print = step.position;
         Do("wait 0.3");
         Assert.Equal(print, step.position);
-        Image flash = Find("DamageFlash").GetComponent<Image>();
-        flash.color = Color.clear;
-        Do("wait 2");
-        Assert.Equal(1f, flash.color.a, 2);
+        int Steps() => Limb(alice, 0).Cast<Transform>().Count(t => t.name == "Footstep(Clone)");
+        int before = Steps();
+        Do("wait 1.2");
+        Assert.Equal(before + 3, Steps()); // one a step of 0.4 s
     }
 
     [Fact]
