@@ -10,14 +10,17 @@ using UnityEngine.UI;
 using Xunit;
 using static Play;
 
-public class MenuTests
+public class MenuTests : GameTest
 {
     [Fact]
     public void BootLoadsTheMenuAndRemovesStartup()
     {
-        Boot();
+        Boot(false);
+        GameObject boot = Find("Startup");
+        Object.DontDestroyOnLoad(boot); // kept past the menu's load, to see Startup remove itself
+        Engine.Run(0.1f);
         Assert.Equal("MainMenu", Scene);
-        Assert.Null(Object.FindObjectOfType<Startup>());
+        Assert.Null(boot.GetComponent<Startup>());
     }
 
     [Fact]
@@ -79,7 +82,9 @@ public class MenuTests
         Assert.True(Net.IsServer && !Net.IsClient);
         Assert.True(Find("ServerSettings").activeSelf);
         Assert.Matches("^[0-9A-F]{2}(-[0-9A-F]{2}){3}$", Object.FindObjectOfType<JoinCode>().GetComponent<TMP_Text>().text);
-        Do("click Leave", "wait 0.1");
+        Do("join Bob", "join Cid", "click StartRound", "wait 0.5"); // it draws its lobby, and its round runs with no game error
+        Assert.Equal("Arena", Scene);
+        Do("press menu", "release menu", "click LeaveRound", "wait 0.1");
         Assert.Equal("MainMenu", Scene);
     }
 
@@ -114,7 +119,7 @@ public class MenuTests
     }
 }
 
-public class LobbyTests
+public class LobbyTests : GameTest
 {
     private static string[] Slots(string team) => Enumerable.Range(1, 3).Select(i => Find(team + i)).Where(s => s.activeSelf).Select(s => s.GetComponent<TeamSlot>().NameText.text).ToArray();
 
@@ -130,6 +135,14 @@ public class LobbyTests
         Assert.Equal(1, System.Math.Abs(black.Length - white.Length));
         Assert.True(Find("StartRound").activeSelf);
         Assert.Equal("Alice", Find("Pedestal0").GetComponentInChildren<TMP_Text>().text);
+        Do("join Dan"); // two a side, so that she has a teammate
+        string aliceTeam = Object.FindObjectsOfType<TeamSlot>().First(s => s.NameText.text == "Alice").name[..5];
+        foreach (TeamSlot slot in Object.FindObjectsOfType<TeamSlot>()) // her badge, her teammate's, and kicks for the others
+        {
+            bool Shows(string part) => slot.transform.Cast<Transform>().First(t => t.name.StartsWith(part)).gameObject.activeSelf;
+            bool self = slot.NameText.text == "Alice";
+            Assert.Equal((self, !self && slot.name.StartsWith(aliceTeam), !self), (Shows("You"), Shows("Teammate"), Shows("Kick")));
+        }
         Do("leave 1");
         Assert.DoesNotContain("Bob", Slots("Black").Concat(Slots("White")));
     }
@@ -167,7 +180,11 @@ public class LobbyTests
     public void StartRoundSpawnsOwnedFightersAndLoadsTheMap()
     {
         Boot();
-        Do("type NameInput Alice", "click Host", "wait 0.1", "click StartPractice", "wait 0.1");
+        Do("type NameInput Alice", "click Host", "wait 0.1");
+        Object.FindObjectOfType<LobbyManager>().EnterRound(); // one team empty
+        Engine.Run(0.1f);
+        Assert.Equal("Lobby", Scene);
+        Do("click StartPractice", "wait 0.1");
         Assert.Equal("Practice", Scene); // practice runs even with one team
         HostWithBob();
         Do("click PickSpark", "click StartRound", "wait 0.2");

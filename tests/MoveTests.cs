@@ -7,7 +7,7 @@ using UnityEngine;
 using Xunit;
 using static Play;
 
-public class MoveTests
+public class MoveTests : GameTest
 {
     [Fact]
     public void AnimationTextPosesTheLimbsAndNamesItsNext()
@@ -63,6 +63,9 @@ public class MoveTests
     {
         (PlayerControls alice, PlayerControls bob) = Duel("Mystic");
         MysticControls mystic = (MysticControls)alice;
+        Press("parry", "attack");
+        Assert.True(Wears(Limb(alice, 1), "Parry")); // at the default limb
+        Do("wait 2");
         Press("quick", "ability");
         Do("wait 1");
         Assert.Equal(bob.MaxHealth - 2, bob.Health.Value);

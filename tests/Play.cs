@@ -1,6 +1,7 @@
 /*
  * Test helpers: boot the example's scenes afresh (the game keeps a few statics for a whole run),
- * type the example's commands, read private state of the game's classes.
+ * type the example's commands, read private state of the game's classes. A test fails when a
+ * command or the game logged an error.
  */
 using System.Linq;
 using System.Reflection;
@@ -10,17 +11,27 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
+/// <summary>Fails a test in whose run the game logged an error that no command printed.</summary>
+public abstract class GameTest : System.IDisposable
+{
+    public void Dispose() => Assert.Empty(Engine.Errors);
+}
+
 public static class Play
 {
-    public static void Boot()
+    /// <summary>Resets the statics that a run carries over, then boots; run false stops before the first frame.</summary>
+    public static void Boot(bool run = true)
     {
         typeof(MenuManager).GetField("_hasSubscribed", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+        foreach ((System.Type type, string name, object value) in new (System.Type, string, object)[] { (typeof(PlayerControls), "Self", null),
+            (typeof(PauseMenu), "IsMenuOpen", false), (typeof(MouseSensitivity), "GlobalSensitivity", 1f), (typeof(RoundManager), "RoundActive", false) })
+            type.GetProperty(name).SetValue(null, value);
         PlayerName.Names.Clear();
         JoinCode.Joined = null;
-        RoundManager.RoundActive = false;
+        RoundManager.BlackIds = RoundManager.WhiteIds = null;
         Random.InitState(7); // the same coin flips and drifts on every run
         Scenes.Start();
-        Engine.Run(0.1f);
+        if (run) Engine.Run(0.1f);
     }
 
     /// <summary>Boots, names the player Alice, hosts, and lets Bob join.</summary>
@@ -41,7 +52,12 @@ public static class Play
     public static Transform Limb(PlayerControls fighter, int limb) => fighter.GetComponentsInChildren<Transform>().First(t => t.name == "Limb" + limb);
     public static bool Wears(Transform limb, string effect) => limb.Cast<Transform>().Any(t => t.name == effect + "(Clone)");
 
-    public static string Do(params string[] lines) => string.Join("\n", lines.Select(Program.Command));
+    public static string Do(params string[] lines)
+    {
+        string said = string.Join("\n", lines.Select(Program.Command));
+        Assert.DoesNotContain("error: ", said); // a command that failed, or an error the game logged
+        return said;
+    }
     public static NetworkManager Net => NetworkManager.Singleton;
     public static string Scene => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
     public static GameObject Find(string name) => Engine.Live.FirstOrDefault(g => g.name == name);

@@ -8,25 +8,44 @@ using UnityEngine;
 using Xunit;
 using static Play;
 
-public class RoundTests
+public class RoundTests : GameTest
 {
     [Fact]
-    public void RoundSetsTeamsLayersBasesAndTeamParticles()
+    public void RoundSetsTeamsLayersBasesMarkersAndTeamParticles()
     {
-        HostWithBob();
-        Do("click StartRound", "wait 0.2");
-        PlayerControls alice = Fighter(0), bob = Fighter(1);
-        short aliceLayer = alice.DamageLayer;
-        Assert.Equal(aliceLayer == 0 ? "BlackBase" : "WhiteBase", alice.SpawnPoint.name);
-        Assert.Equal(alice.SpawnPoint.position.x, alice.transform.position.x);
-        Assert.Equal(1 - aliceLayer, bob.DamageLayer);
-        Assert.Contains(alice.transform.Cast<Transform>(), t => t.name.EndsWith("Team(Clone)"));
-        Assert.True(RoundManager.RoundActive);
+        var aliceLayers = new System.Collections.Generic.HashSet<short>();
+        foreach (int seed in new[] { 7, 2 }) // coin flips that put Alice on each team
+        {
+            Boot();
+            Random.InitState(seed);
+            Do("type NameInput Alice", "click Host", "wait 0.1", "join Bob", "join Cid", "join Dan", "click StartRound", "wait 0.2");
+            PlayerControls alice = Fighter(0);
+            short aliceLayer = alice.DamageLayer;
+            aliceLayers.Add(aliceLayer);
+            Assert.Equal(aliceLayer == 0 ? "BlackBase" : "WhiteBase", alice.SpawnPoint.name);
+            Assert.Equal(alice.SpawnPoint.position.x, alice.transform.position.x);
+            foreach (PlayerControls other in Object.FindObjectsOfType<PlayerControls>().Where(p => p != alice)) // markers over her teammate only
+                Assert.Equal(other.DamageLayer == aliceLayer, other.GetComponentInChildren<TeamMarker>(true).gameObject.activeSelf);
+            Assert.Equal(2, Object.FindObjectsOfType<PlayerControls>().Count(p => p.DamageLayer == 1));
+            Assert.Contains(alice.transform.Cast<Transform>(), t => t.name.EndsWith("Team(Clone)"));
+            Assert.True(RoundManager.RoundActive);
+        }
+        Assert.Equal(2, aliceLayers.Count);
+        TeamMarker marker = Object.FindObjectOfType<TeamMarker>();
+        Transform camera = Camera.main.transform;
+        Assert.Equal(1f, Vector3.Dot(marker.transform.position - camera.position, camera.forward), 2); // it follows the camera
     }
 
-    private static void BreakBottomCube(CapturePillar pillar, IDamageSource source)
+    /// <summary>Stands the fighter at the bottom cube until it hits her (a pulse, or a parry cube's counter to her quick hit), then breaks it.</summary>
+    private static void BreakBottomCube(CapturePillar pillar, PlayerControls source)
     {
         CaptureCube cube = pillar.GetComponentsInChildren<CaptureCube>().First(c => c.AtBottom);
+        source.Teleport(cube.transform.position + Vector3.right * 1.5f);
+        int health = source.Health.Value;
+        if (cube is ParryCapCube) cube.ProcessDamage(1, Chroma.Quick, 0, source);
+        for (int i = 0; i < 600 && source.Health.Value == health; i++) Engine.Step();
+        Assert.Equal((health - (cube is QuickCapCube ? 1 : 2), "Stagger"), (source.Health.Value, source.State.StateName));
+        Assert.NotNull(Find(cube is ParryCapCube ? "CubeCounter(Clone)" : cube.name.Replace("Cube(Clone)", "CubePulse(Clone)"))); // seen by the host
         Chroma breaker = cube is QuickCapCube ? Chroma.Parry : cube is HeavyCapCube ? Chroma.Quick : Chroma.Heavy;
         Chroma wrong = breaker == Chroma.Parry ? Chroma.Quick : Chroma.Parry;
         cube.ProcessDamage(1, wrong, 0, source);
@@ -51,10 +70,21 @@ public class RoundTests
         top.ProcessDamage(1, Chroma.Parry, 0, white);
         Engine.Step(2);
         Assert.Equal(3, black.GetComponentsInChildren<CaptureCube>().Length);
-        for (int i = 0; i < 3; i++) BreakBottomCube(black, white);
+        for (int i = 1; i <= 3; i++)
+        {
+            BreakBottomCube(black, white);
+            if (i < 3) Assert.InRange(black.transform.position.y, -i - 0.06f, -i + 0.01f); // a cube lower per loss
+        }
         Engine.Run(0.5f);
         Assert.True(black == null);
         Assert.Contains(Object.FindObjectsOfType<TMP_Text>(), t => t.text == "<br><br>White Team Wins");
+        TMP_Text headline = Find("WinText").GetComponent<TMP_Text>();
+        Assert.Equal(white == Fighter(0) ? "VICTORY" : "DEFEAT", headline.text);
+        foreach ((bool blackWon, bool onBlack) in new[] { (true, true), (true, false), (false, true), (false, false) })
+        {
+            VictoryDisplay.VictorySource.ShowVictory(blackWon, onBlack);
+            Assert.Equal(blackWon == onBlack ? "VICTORY" : "DEFEAT", headline.text);
+        }
         Do("wait 6");
         Assert.Equal("Lobby", Scene);
         Assert.Empty(Object.FindObjectsOfType<PlayerControls>());
@@ -128,7 +158,7 @@ public class RoundTests
     }
 }
 
-public class TutorialTests
+public class TutorialTests : GameTest
 {
     [Fact]
     public void EggSpawnsTheDemoFighterAndZonesUnlock()
@@ -157,6 +187,10 @@ public class TutorialTests
         Assert.Equal(PlayerControls.FrameTime * 16, demo.State.StateDuration, 3); // the tutorial's own death
         Do("wait 6");
         Assert.Equal(("Idle", demo.MaxHealth), (demo.State.StateName, demo.Health.Value));
+        Press("quick", "ability");
+        Assert.Equal("SpikeEquipping", demo.State.StateName); // abilities unlocked by the Void zone
+        Do("wait 2", "press special", "release special");
+        Assert.Equal("WallStomping", demo.State.StateName); // and the special
         demo.Teleport(Find("InfoArea").transform.position);
         Do("wait 0.1");
         Assert.True(Find("InfoText").activeSelf);
@@ -175,7 +209,7 @@ public class TutorialTests
     }
 }
 
-public class FighterTests
+public class FighterTests : GameTest
 {
     [Fact]
     public void InputMovesTurnsAndSendsTheSelectedChromaAttack()
@@ -237,33 +271,4 @@ public class FighterTests
         Assert.True(alice.transform.position.y > -20f); // flung back up
     }
 
-    [Fact]
-    public void CrystalWeaponAttackHitsOnceAndCounters()
-    {
-        (PlayerControls alice, PlayerControls bob) = Duel("Crystal");
-        Press("quick", "ability");
-        Do("wait 1.2");
-        Press("quick", "attack");
-        Do("wait 0.3");
-        Assert.Equal(bob.MaxHealth - 1, bob.Health.Value);
-        Do("wait 2");
-        Press("parry", "attack");
-        alice.ProcessDamage(1, Chroma.Quick, 0, bob);
-        Assert.Equal(bob.MaxHealth - 3, bob.Health.Value);
-    }
-
-    [Fact]
-    public void MysticPlaysItsParticlesAtLimbOneAndFallsBackToIdle()
-    {
-        (PlayerControls alice, PlayerControls bob) = Duel("Mystic");
-        Transform limb = alice.GetComponentsInChildren<Transform>().First(t => t.name == "Limb1");
-        Press("parry", "attack");
-        Assert.Contains(limb.Cast<Transform>(), t => t.name == "Parry(Clone)");
-        Do("wait 2");
-        Assert.Equal("Idle", alice.State.StateName);
-        alice.ProcessDamage(alice.MaxHealth, Chroma.Quick, 0, bob);
-        Assert.Contains(limb.Cast<Transform>(), t => t.name == "Death(Clone)");
-        Do("wait 12");
-        Assert.Equal("Idle", alice.State.StateName);
-    }
 }

@@ -9,7 +9,7 @@ using UnityEngine.UI;
 using Xunit;
 using static Play;
 
-public class WorldTests
+public class WorldTests : GameTest
 {
     [Fact]
     public void ObstaclesBreakToTheirChromaAndTheParryOneHitsBack()
@@ -89,6 +89,7 @@ public class WorldTests
         Assert.Equal(alice.MaxHealth * 8f, meter.sizeDelta.x);
         Assert.Equal(4f + alice.MaxHealth * 8f, ((RectTransform)Find("HealthBackground").transform).sizeDelta.x);
         Assert.Equal("Slam", Find("HeavyName").GetComponent<TMP_Text>().text);
+        Assert.Equal(("Alice", "Bob"), (alice.GetComponentInChildren<PlayerName>().GetComponent<TMP_Text>().text, bob.GetComponentInChildren<PlayerName>().GetComponent<TMP_Text>().text));
         alice.ProcessDamage(2, Chroma.Quick, 0, bob);
         Engine.Step();
         Assert.Equal((alice.MaxHealth - 2) * 8f, meter.sizeDelta.x);
@@ -118,11 +119,6 @@ public class WorldTests
         Do("press look 0 -60", "release look", "wait 0.1");
         Assert.Equal(6f, (camera.position - (alice.transform.position + Vector3.up * 2)).magnitude, 1);
         Assert.Equal(camera.rotation, bob.GetComponentInChildren<CameraAligner>().transform.rotation);
-        TeamMarker marker = bob.GetComponentInChildren<TeamMarker>(true);
-        Assert.False(marker.gameObject.activeSelf); // not Alice's teammate
-        marker.ActivateForTeam(true);
-        Engine.Step();
-        Assert.Equal(1f, Vector3.Dot(marker.transform.position - camera.position, camera.forward), 2);
     }
 
     [Fact]
@@ -173,6 +169,8 @@ public class WorldTests
         Press("quick", "attack");
         Transform quick = Limb(alice, 10).Cast<Transform>().First(t => t.name == "Quick(Clone)");
         Assert.Equal(0.2f, quick.GetComponent<ParticleSystem>().main.duration, 3);
+        AudioSource sound = quick.GetComponent<AudioSource>();
+        Assert.True(sound.pitch != 1f && sound.pitch >= 0.8f && sound.pitch <= 1.2f && sound.clip.name.StartsWith("Quick") && sound.isPlaying);
         Do("wait 1.2");
         Assert.True(quick == null);
         alice.ProcessDamage(alice.MaxHealth / 2, Chroma.Quick, 0, bob);
