@@ -92,7 +92,6 @@ namespace UnityEngine
         }
     }
 
-
     public struct RaycastHit
     {
         public Vector3 point;

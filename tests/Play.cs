@@ -20,22 +20,23 @@ public abstract class GameTest : System.IDisposable
 public static class Play
 {
     /// <summary>Resets the statics that a run carries over, then boots; run false stops before the first frame.</summary>
-    public static void Boot(bool run = true)
+    public static void Boot(bool run = true, int seed = 7)
     {
         typeof(MenuManager).GetField("_hasSubscribed", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-        foreach ((System.Type type, string name, object value) in new (System.Type, string, object)[] { (typeof(PlayerControls), "Self", null),
-            (typeof(PauseMenu), "IsMenuOpen", false), (typeof(MouseSensitivity), "GlobalSensitivity", 1f), (typeof(RoundManager), "RoundActive", false) })
-            type.GetProperty(name).SetValue(null, value);
+        typeof(PlayerControls).GetProperty("Self").SetValue(null, null);
+        typeof(PauseMenu).GetProperty("IsMenuOpen").SetValue(null, false);
+        typeof(MouseSensitivity).GetProperty("GlobalSensitivity").SetValue(null, 1f);
         PlayerName.Names.Clear();
         JoinCode.Joined = null;
+        RoundManager.RoundActive = false;
         RoundManager.BlackIds = RoundManager.WhiteIds = null;
-        Random.InitState(7); // the same coin flips and drifts on every run
+        Random.InitState(seed); // the same coin flips and drifts on every run
         Scenes.Start();
         if (run) Engine.Run(0.1f);
     }
 
     /// <summary>Boots, names the player Alice, hosts, and lets Bob join.</summary>
-    public static void HostWithBob() { Boot(); Do("type NameInput Alice", "click Host", "wait 0.1", "join Bob", "wait 0.1"); }
+    public static void HostWithBob(int seed = 7) { Boot(true, seed); Do("type NameInput Alice", "click Host", "wait 0.1", "join Bob", "wait 0.1"); }
 
     /// <summary>A round where Alice (host) plays the given fighter and Bob's fighter stands two units in front of her.</summary>
     public static (PlayerControls alice, PlayerControls bob) Duel(string fighter)

@@ -16,9 +16,8 @@ public class RoundTests : GameTest
         var aliceLayers = new System.Collections.Generic.HashSet<short>();
         foreach (int seed in new[] { 7, 2 }) // coin flips that put Alice on each team
         {
-            Boot();
-            Random.InitState(seed);
-            Do("type NameInput Alice", "click Host", "wait 0.1", "join Bob", "join Cid", "join Dan", "click StartRound", "wait 0.2");
+            HostWithBob(seed);
+            Do("join Cid", "join Dan", "click StartRound", "wait 0.2");
             PlayerControls alice = Fighter(0);
             short aliceLayer = alice.DamageLayer;
             aliceLayers.Add(aliceLayer);
