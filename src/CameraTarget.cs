@@ -3,7 +3,7 @@
  * server. Pointer deltas are added to CurrentAxis at once, while a held direction input sets a
  * rate that Update applies each frame. Both paths clamp pitch to _vertMinMax. Update then orbits
  * Camera.main around a point _cameraOffset above the character and pulls it closer when the ray
- * behind it hits something.
+ * behind it hits something outside the Camera Passable layer.
  */
 using Unity.Netcode;
 using UnityEngine;
@@ -68,10 +68,7 @@ public class CameraTarget : NetworkBehaviour, IRoundEphemeral
 
     private void OnStopDirection(InputAction.CallbackContext c)
     {
-        if (!PauseMenu.IsMenuOpen && (PlayerControls.Self == null ||  PlayerControls.Self.Health.Value > 0))
-        {
-            _lastDir = Vector2.zero;
-        }
+        _lastDir = Vector2.zero;
     }
 
     private void Update()
@@ -86,7 +83,7 @@ public class CameraTarget : NetworkBehaviour, IRoundEphemeral
             Quaternion rot = Quaternion.Euler(-CurrentAxis.y, CurrentAxis.x, 0);
 
             float curDist = _cameraDist;
-            if(Physics.Raycast(Vector3.up * _cameraOffset + transform.position, rot * Vector3.back, out RaycastHit hit, _cameraDist, LayerMask.NameToLayer("Camera Passable")))
+            if(Physics.Raycast(Vector3.up * _cameraOffset + transform.position, rot * Vector3.back, out RaycastHit hit, _cameraDist, ~(1 << LayerMask.NameToLayer("Camera Passable"))))
             {
                 // Backing off 0.1 keeps the camera in front of the surface; e.g. a hit at 3.2 with
                 // _cameraDist 5 places it 3.1 from the pivot.

@@ -1,8 +1,8 @@
 /*
  * Plain stand-in for the Unity engine: physics as axis-aligned boxes. Colliders report bounds (the
- * box around a turned collider), overlap and cast queries return colliders nearest first, a
- * CharacterController slides against solid colliders and stands on them, and trigger enter/exit
- * messages are sent on each fixed step.
+ * box around a turned collider), overlap and cast queries return colliders nearest first (casts
+ * only those on the layers of their mask), a CharacterController slides against solid colliders
+ * and stands on them, and trigger enter/exit messages are sent on each fixed step.
  */
 using System;
 using System.Collections.Generic;
@@ -102,7 +102,9 @@ namespace UnityEngine
 
     public static class LayerMask
     {
-        public static int NameToLayer(string name) => -1;
+        // The engine's built-in layers, then the one that the game names at the first free index.
+        private static readonly string[] _names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "Camera Passable" };
+        public static int NameToLayer(string name) => Array.IndexOf(_names, name);
     }
 
     public static class Physics
@@ -129,14 +131,14 @@ namespace UnityEngine
             found.OrderBy(c => (c.bounds.ClosestPoint(from) - from).sqrMagnitude).ToArray();
 
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance, int layerMask = -1) =>
-            SphereCast(origin, 0f, direction, out hit, maxDistance);
+            SphereCast(origin, 0f, direction, out hit, maxDistance, layerMask);
 
-        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hit, float maxDistance)
+        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hit, float maxDistance, int layerMask = -1)
         {
             hit = default;
             Vector3 dir = direction.normalized;
             float best = float.MaxValue;
-            foreach (Collider c in All()) // casts meet triggers too, as by default in the engine
+            foreach (Collider c in All().Where(c => (layerMask >> c.gameObject.layer & 1) != 0)) // triggers too, as by default in the engine
             {
                 float? d = c.bounds.Expanded(radius).Cast(origin, dir);
                 if (d > 0 && d.Value <= maxDistance && d.Value < best) // a collider the cast starts in is not hit

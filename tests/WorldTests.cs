@@ -119,6 +119,10 @@ public class WorldTests : GameTest
         Do("press look 0 -60", "release look", "wait 0.1");
         Assert.Equal(6f, (camera.position - (alice.transform.position + Vector3.up * 2)).magnitude, 1);
         Assert.Equal(camera.rotation, bob.GetComponentInChildren<CameraAligner>().transform.rotation);
+        Do("press direction 1 0", "press menu", "release menu", "release direction", "press menu", "release menu"); // let go with the menu open
+        float yaw = target.CurrentAxis.x;
+        Do("wait 0.5");
+        Assert.Equal(yaw, target.CurrentAxis.x);
     }
 
     [Fact]
