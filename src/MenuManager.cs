@@ -166,13 +166,14 @@ public class MenuManager : MonoBehaviour
 
     /// <summary>
     /// Server-side approval for each connection request. A player object is created only while
-    /// RoundActive is set. A request is refused if it has no payload, if six or more clients are
-    /// already connected, or if its name (first 21 characters) is already held. Otherwise the name
-    /// is stored under the new client id.
+    /// RoundActive is set. A request is refused if it has no payload (the host's own needs none, as
+    /// the tutorial starts before any name is entered), if six or more clients are already
+    /// connected, or if its name (first 21 characters) is already held. Otherwise the name is
+    /// stored under the new client id.
     /// </summary>
     private static void OnConnected(NetworkManager.ConnectionApprovalRequest request, NetworkManager.ConnectionApprovalResponse response)
     {
-        if (request.Payload.Length > 0)
+        if (request.Payload.Length > 0 || request.ClientNetworkId == NetworkManager.ServerClientId)
         {
             response.Approved = true;
 

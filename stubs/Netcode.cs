@@ -104,6 +104,7 @@ namespace Unity.Netcode
         public bool IsClient { get; private set; }
         public bool IsHost => IsServer && IsClient;
         public bool IsListening => IsServer || IsClient;
+        public const ulong ServerClientId = 0;
         public ulong LocalClientId { get; private set; }
         public string DisconnectReason { get; private set; }
         public NetworkSceneManager SceneManager { get; } = new();
@@ -157,7 +158,7 @@ namespace Unity.Netcode
         {
             if (!StartServer()) return false;
             IsClient = true;
-            if (Approve(0, NetworkConfig.ConnectionData, out string reason)) return true;
+            if (Approve(ServerClientId, NetworkConfig.ConnectionData, out string reason)) return true;
             DisconnectReason = reason;
             Shutdown();
             return false;

@@ -163,7 +163,7 @@ public class TutorialTests : GameTest
     public void EggSpawnsTheDemoFighterAndZonesUnlock()
     {
         Boot();
-        Do("type NameInput Alice", "click Tutorial", "wait 0.2");
+        Do("click Tutorial", "wait 0.2"); // no name entered yet, as on a first launch
         Assert.Equal("Tutorial", Scene);
         DemoControls demo = Object.FindObjectOfType<DemoControls>();
         Assert.True(demo.IsLocalPlayer);
