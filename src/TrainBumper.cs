@@ -1,8 +1,8 @@
 /*
  * Damage edge of the rail cart. Each fixed step on the server, a bumper facing the direction of
  * travel hits every damage receiver in its box, with damage and stagger scaled by speed, and
- * reports each hit back to the cart. A networked flag drives the spark particles on every peer. A
- * hit of the counter chroma parries the cart back.
+ * reports the hits back to the cart, objects bouncing it once a step. A networked flag drives the
+ * spark particles on every peer. A hit of the counter chroma parries the cart back.
  */
 using System.Collections.Generic;
 using Unity.Netcode;
@@ -41,6 +41,7 @@ public class TrainBumper : NetworkBehaviour, IDamageSource, IDamageReciever
                 // Seeded with itself so the bumper never hits itself, and so each receiver is hit
                 // once per step even when several of its colliders overlap the box.
                 List<IDamageReciever> Damaged = new() { this };
+                bool bounced = false;
                 foreach (Collider collider in Physics.OverlapBox(transform.position, _attackSize / 2f, transform.rotation))
                 {
                     if (!collider.transform.IsChildOf(_train.transform))
@@ -56,10 +57,12 @@ public class TrainBumper : NetworkBehaviour, IDamageSource, IDamageReciever
 
                             if (reciever is not PlayerControls)
                             {
-                                // Non-players take multiplied damage and bounce the cart back;
-                                // players only slow it.
+                                // Non-players take multiplied damage and bounce the cart back,
+                                // once a step however many there are; players only slow it.
                                 Damage *= _objectDamageMult;
-                                _train.ObjectCollided();
+                                if (!bounced)
+                                    _train.ObjectCollided();
+                                bounced = true;
                             }
                             else
                                 _train.PersonCollided();

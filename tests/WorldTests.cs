@@ -51,6 +51,11 @@ public class WorldTests : GameTest
         Assert.True(bob.Health.Value < bob.MaxHealth);
         Assert.Equal("Stagger", bob.State.StateName);
         Assert.True(cart.Propulsion < speed / 1.02f / 1.1f); // a person slows it
+        foreach (string obstacle in new[] { "QuickObstacle", "ParryObstacle" })
+            Find(obstacle).transform.position = front.position + cart.transform.right * 0.6f;
+        speed = cart.Propulsion;
+        Engine.Step(); // both bounce it back, as one, and the retaliating one parries it
+        Assert.Equal(-speed / 1.02f / 2f - 0.2f, cart.Propulsion, 3);
         alice.Teleport(cart.transform.position);
         Do("wait 0.2");
         Assert.Same(cart.transform, alice.transform.parent);
