@@ -291,9 +291,8 @@ public class CrystalControls : PlayerControls
             {
                 State = new LoopedState("Idle", true, 4, 10, "Idle");
             }
-            // Plays a footstep when the next step carries a step animation past 0.4; the test
-            // stays true after that for as long as the animation keeps running.
-            if(State.AnimationTime + Time.fixedDeltaTime > 0.4f && (State.CurrentAnimation == "StepLeft" || State.CurrentAnimation == "StepRight"))
+            // Plays a footstep once, when the next step carries a step animation past 0.4.
+            if(State.AnimationTime <= 0.4f && State.AnimationTime + Time.fixedDeltaTime > 0.4f && (State.CurrentAnimation == "StepLeft" || State.CurrentAnimation == "StepRight"))
             {
                 PlayParticlesRPC("Footstep", 0);
             }

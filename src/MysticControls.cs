@@ -244,7 +244,7 @@ public class MysticControls : PlayerControls
 
             // A footstep plays on the tick that would carry the animation past 0.4 seconds, but
             // only for sprints and the two step animations.
-            if (State.AnimationTime + Time.fixedDeltaTime > 0.4f)
+            if (State.AnimationTime <= 0.4f && State.AnimationTime + Time.fixedDeltaTime > 0.4f)
             {
                 if (State.StateName == "Sprinting" || State.CurrentAnimation == "StepLeft" || State.CurrentAnimation == "StepRight")
                     PlayParticlesRPC("Footstep", 0);

@@ -173,7 +173,7 @@ public class SparkControls : PlayerControls
       if (moveDir == Vector2.zero) { State = new LoopedState($"Idle", true, 4.0f, 10, $"Idle"); }
       // Footsteps play when the animation clock is about to pass 0.4, for sprinting or either step
       // animation.
-      if (State.AnimationTime + Time.fixedDeltaTime > 0.4f)  /* This is supposed to setup footsteps during walking, alternating between them as the fact they're the only ones works.*/ 
+      if (State.AnimationTime <= 0.4f && State.AnimationTime + Time.fixedDeltaTime > 0.4f)  /* This is supposed to setup footsteps during walking, alternating between them as the fact they're the only ones works.*/ 
       {
         if (State.StateName == "Sprinting" || State.CurrentAnimation == "StepLeft" || State.CurrentAnimation == "StepRight") { PlayParticlesRPC("Footstep",0); }
       }
