@@ -71,7 +71,7 @@ public class DummyControls : MysticControls
                 else
                     OnAbility(_mode);
             }
-            transform.rotation = Quaternion.Euler(0f, Mathf.Lerp(transform.rotation.eulerAngles.y, _targetAngle, 0.1f), 0f);
+            transform.rotation = Quaternion.Euler(0f, Mathf.LerpAngle(transform.rotation.eulerAngles.y, _targetAngle, 0.1f), 0f);
         }
     }
 }
