@@ -80,7 +80,7 @@ public class TrainMovement : NetworkBehaviour
         PlayerControls player = entered.GetComponentInParent<PlayerControls>();
         if (IsServer && player != null)
         {
-            // Parenting riders to the cart carries them along; exit unparents only colliders still
+            // Parenting riders to the cart carries them along; exit unparents only riders still
             // under the cart.
             player.transform.parent = transform;
         }
@@ -88,9 +88,10 @@ public class TrainMovement : NetworkBehaviour
 
     private void OnTriggerExit(Collider exited)
     {
-        if (IsServer && exited.transform.IsChildOf(transform))
+        PlayerControls player = exited.GetComponentInParent<PlayerControls>();
+        if (IsServer && player != null && player.transform.IsChildOf(transform))
         {
-            exited.transform.parent = null;
+            player.transform.parent = null;
         }
     }
 
