@@ -18,7 +18,7 @@ public class CrystalWall : NetworkBehaviour, IDamageReciever, IRoundEphemeral
     private void Start()
     {
         _originalHeight = transform.position.y;
-        transform.position = transform.position + (Vector3.up * (_originalHeight + _heights[0]));
+        transform.position = transform.position + (Vector3.up * _heights[0]);
     }
 
     private void FixedUpdate()

@@ -38,6 +38,7 @@ public class HealthBar : MonoBehaviour
         _healthBackground.GetComponent<Image>().sprite = background;
         _healthBar.GetComponent<Image>().color = meter;
 
+        _prevHealth = PlayerControls.Self.Health.Value;
         _isSetup = true;
     }
 

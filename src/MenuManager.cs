@@ -99,10 +99,10 @@ public class MenuManager : MonoBehaviour
             // every pair that has more text after it. Typing 'ab12cd' gives 'AB-12-CD', and eight
             // digits give the 11-character form OnSubmitJoinCode expects.
             _joinCodeInput.text = Regex.Replace(Regex.Replace(_joinCodeInput.text.ToUpper(), "[^A-F0-9]+", ""), ".{2}(?=.)", "$0-");
+            // Keeps the caret at the end after the text is rewritten.
+            _joinCodeInput.MoveTextEnd(false);
         }
         _joinCodeDirty = false;
-        // Keeps the caret at the end after the text is rewritten.
-        _joinCodeInput.MoveTextEnd(false);
 
         if (!string.IsNullOrEmpty(NetworkManager.Singleton.DisconnectReason))
             _errorOutput.text = NetworkManager.Singleton.DisconnectReason;

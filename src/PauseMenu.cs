@@ -1,7 +1,8 @@
 /*
  * Swaps the combat HUD for a menu panel when the bound input action fires, freeing the cursor
  * while the menu is open and locking and hiding it otherwise. Other code reads the static
- * IsMenuOpen flag, and OnDisable removes the input subscription and frees the cursor.
+ * IsMenuOpen flag. OnEnable subscribes to the input and locks the cursor, and OnDisable removes
+ * the subscription and frees the cursor.
  */
 using Unity.Netcode;
 using UnityEngine;
@@ -16,7 +17,7 @@ public class PauseMenu : MonoBehaviour
     public GameObject _menuDisplay;
     public static bool IsMenuOpen { get; private set; }
 
-    private void Awake()
+    private void OnEnable()
     {
         IsMenuOpen = false;
         Cursor.lockState = CursorLockMode.Locked;

@@ -121,9 +121,9 @@ public class RoundManager : NetworkBehaviour
             else
             {
                 // Counts down in fixed steps, e.g. a countdown of 5 with fixedDeltaTime 0.02
-                // reaches zero after 250 steps.
+                // reaches zero after 250 steps; the cleanup and load run on that step alone.
                 _victoryCountdown -= Time.fixedDeltaTime;
-                if (_victoryCountdown <= 0f)
+                if (_victoryCountdown <= 0f && _victoryCountdown + Time.fixedDeltaTime > 0f)
                 {
                     // Clean up
                     foreach (IRoundEphemeral spawned in FindObjectsOfType<MonoBehaviour>().OfType<IRoundEphemeral>())
