@@ -18,6 +18,10 @@ namespace UnityEngine
         public bool Intersects(Bounds o) => min.x <= o.max.x && max.x >= o.min.x && min.y <= o.max.y && max.y >= o.min.y && min.z <= o.max.z && max.z >= o.min.z;
         public Vector3 ClosestPoint(Vector3 p) => Vector3.Max(min, Vector3.Min(max, p));
         public Bounds Expanded(float by) => new() { min = min - Vector3.one * by, max = max + Vector3.one * by };
+        /// <summary>The axis-aligned box around a box of that size turned about its center.</summary>
+        internal static Bounds Turned(Vector3 center, Vector3 size, Quaternion turn) =>
+            new(center, Abs(turn * Vector3.right) * size.x + Abs(turn * Vector3.up) * size.y + Abs(turn * Vector3.forward) * size.z);
+        internal static Vector3 Abs(Vector3 v) => new(MathF.Abs(v.x), MathF.Abs(v.y), MathF.Abs(v.z));
         /// <summary>Distance along a unit ray to the box, or null when it misses.</summary>
         public float? Cast(Vector3 origin, Vector3 dir)
         {
@@ -38,17 +42,7 @@ namespace UnityEngine
         public bool enabled = true;
         public Vector3 center;
         protected abstract Vector3 Size { get; }
-        /// <summary>The axis-aligned box around the turned one.</summary>
-        public Bounds bounds
-        {
-            get
-            {
-                Vector3 size = Vector3.Scale(Size, Abs(transform.lossyScale));
-                Quaternion turn = transform.rotation;
-                return new(transform.TransformPoint(center), Abs(turn * Vector3.right) * size.x + Abs(turn * Vector3.up) * size.y + Abs(turn * Vector3.forward) * size.z);
-            }
-        }
-        private static Vector3 Abs(Vector3 v) => new(MathF.Abs(v.x), MathF.Abs(v.y), MathF.Abs(v.z));
+        public Bounds bounds => Bounds.Turned(transform.TransformPoint(center), Vector3.Scale(Size, Bounds.Abs(transform.lossyScale)), transform.rotation);
         public Vector3 ClosestPointOnBounds(Vector3 p) => bounds.ClosestPoint(p);
     }
 
@@ -114,13 +108,7 @@ namespace UnityEngine
 
         public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation)
         {
-            Vector3 extent = Vector3.zero;
-            foreach (Vector3 axis in new[] { Vector3.right * halfExtents.x, Vector3.up * halfExtents.y, Vector3.forward * halfExtents.z })
-            {
-                Vector3 turned = orientation * axis;
-                extent += new Vector3(MathF.Abs(turned.x), MathF.Abs(turned.y), MathF.Abs(turned.z));
-            }
-            Bounds box = new() { min = center - extent, max = center + extent };
+            Bounds box = Bounds.Turned(center, halfExtents * 2f, orientation);
             return Nearest(All().Where(c => c.bounds.Intersects(box)), center);
         }
 
