@@ -25,7 +25,7 @@ public class Animation
 
         // The count is parsed as an int and scaled by 0.2, so "Idle 5" at the end gives Next
         // "Idle" and Duration 1.0.
-        Duration = int.Parse(target[target.Count - 1]) * 0.2f; // Stores the animation's duration. This lets the script know how long to wait before continuing the stage.
+        Duration = int.Parse(target[target.Count - 1]) * PlayerControls.FrameTime; // Stores the animation's duration. This lets the script know how long to wait before continuing the stage.
         target.RemoveAt(target.Count - 1); // Removes the last item to preserve only the limb data.
 
         var limbParse = target.Select(inputted => float.Parse(inputted)).ToArray(); // Parses all the limb's values.

@@ -28,7 +28,7 @@ public class CrystalWall : NetworkBehaviour, IDamageReciever, IRoundEphemeral
         // The height index advances every 0.2 seconds of fixed time and stops at the last entry;
         // with three heights, at 0.45 seconds floor(2.25)=2 picks the last one, and the wall stays
         // there.
-        movePos.y = _originalHeight + _heights[Mathf.Min(Mathf.FloorToInt(_riseTime / 0.2f), _heights.Length - 1)];
+        movePos.y = _originalHeight + _heights[Mathf.Min(Mathf.FloorToInt(_riseTime / PlayerControls.FrameTime), _heights.Length - 1)];
         transform.position = movePos;
     }
 

@@ -24,7 +24,7 @@ public class HeavyCapCube : CaptureCube
         // Frame counts become seconds at 0.2 each, and the countdown only runs while the cube is
         // at the bottom. So 5 start frames give a first pulse 1 second after it reaches the
         // bottom.
-        _pulseTime = 0.2f * _startFrames;
+        _pulseTime = PlayerControls.FrameTime * _startFrames;
     }
     public override void ProcessDamage(int amount, Chroma chroma, int stagger, IDamageSource source)
     {
@@ -43,7 +43,7 @@ public class HeavyCapCube : CaptureCube
             {
                 // The timer resets to the repeat interval; for example, 3 pulse frames give a
                 // pulse every 0.6 seconds.
-                _pulseTime = 0.2f * _pulseFrames;
+                _pulseTime = PlayerControls.FrameTime * _pulseFrames;
                 PulseRPC();
                 List<IDamageReciever> alreadyDamaged = new List<IDamageReciever>()
                 {

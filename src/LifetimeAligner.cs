@@ -28,7 +28,7 @@ public class LifetimeAligner : MonoBehaviour
             ParticleSystem.MainModule module = child.main;
 
             // Lifetime is frames times 0.2, e.g. 10 frames give 2.
-            float lifetime = _frames * 0.2f;
+            float lifetime = _frames * PlayerControls.FrameTime;
 
             module.startLifetime = lifetime;
             module.duration = lifetime;

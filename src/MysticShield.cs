@@ -24,8 +24,8 @@ public class MysticShield : NetworkBehaviour, IDamageReciever
         {
             _player = GetComponentInParent<MysticControls>();
             // Frame counts become seconds at 0.2 each, so 10 frames last 2 seconds.
-            _lifetime = _frames * 0.2f;
-            _fadeTime = _fadeFrames * 0.2f;
+            _lifetime = _frames * PlayerControls.FrameTime;
+            _fadeTime = _fadeFrames * PlayerControls.FrameTime;
         }
     }
 

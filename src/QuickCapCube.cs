@@ -26,7 +26,7 @@ public class QuickCapCube : CaptureCube
     {
         // The first pulse waits 0.2 seconds per start frame; for example, 5 start frames give 1
         // second.
-        _pulseTime = 0.2f * (float)_startFrames;
+        _pulseTime = PlayerControls.FrameTime * _startFrames;
     }
 
     public override void ProcessDamage(int amount, Chroma chroma, int stagger, IDamageSource source)
@@ -49,7 +49,7 @@ public class QuickCapCube : CaptureCube
             {
                 // Reloads the timer with the repeat interval; for example, 3 pulse frames bring
                 // the next pulse 0.6 seconds later.
-                _pulseTime = 0.2f * (float)_pulseFrames;
+                _pulseTime = PlayerControls.FrameTime * _pulseFrames;
                 PulseRPC();
                 // Starting the list with this excludes the cube itself, and each receiver is hit
                 // at most once per pulse even if several of its colliders overlap.
