@@ -5,10 +5,7 @@
  */
 using System.Collections.Generic;
 using Unity.Netcode;
-using Unity.Netcode.Components;
 using UnityEngine;
-using Unity.Collections;
-using System;
 
 public class ParryCapCube : CaptureCube
 {

@@ -4,8 +4,6 @@
  */
 using Unity.Netcode;
 using UnityEngine;
-using Quaternion = UnityEngine.Quaternion;
-using Vector3 = UnityEngine.Vector3;
 
 public class PillarRespawner : NetworkBehaviour
 {

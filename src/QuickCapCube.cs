@@ -4,14 +4,9 @@
  * from outside the pillar's damage layer destroys the cube. Pulse and destruction effects are
  * shown on the other peers through RPCs.
  */
-using System;
 using System.Collections.Generic;
-using System.Numerics;
 using Unity.Netcode;
 using UnityEngine;
-using Quaternion = UnityEngine.Quaternion;
-using Transform = UnityEngine.Transform;
-using Vector3 = UnityEngine.Vector3;
 
 public class QuickCapCube : CaptureCube
 {

@@ -4,7 +4,6 @@
  * CameraTarget is owned locally, and they only update fields; LateUpdate applies them every frame.
  * Picking a player starts orbiting, and any fly input returns to free flight.
  */
-using Unity.Netcode.Components;
 using UnityEngine;
 
 [RequireComponent(typeof(CameraTarget))]

@@ -342,21 +342,6 @@ namespace Unity.Netcode
     }
 }
 
-namespace Unity.Netcode.Components
-{
-    /// <summary>Keeps no state here: in one process every peer already sees the same transform.</summary>
-    public class NetworkTransform : NetworkBehaviour { }
-}
-
-namespace Unity.Collections
-{
-    public struct FixedString64Bytes
-    {
-        public string Value;
-        public override string ToString() => Value;
-    }
-}
-
 namespace Unity.Netcode.Transports.UTP
 {
     public class UnityTransport : MonoBehaviour
