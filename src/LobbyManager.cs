@@ -99,11 +99,11 @@ public class LobbyManager : NetworkBehaviour
                 // The player joins whichever team has fewer players, with a coin flip on a tie. If
                 // white is larger the player goes to black; if white is smaller the flag stays
                 // false and they go to white.
-                bool whiteTeam = _whiteTeam.Count > _blackTeam.Count;
+                bool joinBlack = _whiteTeam.Count > _blackTeam.Count;
                 if (_whiteTeam.Count == _blackTeam.Count)
-                    whiteTeam = Random.Range(0, 2) == 0;
+                    joinBlack = Random.Range(0, 2) == 0;
 
-                if (whiteTeam)
+                if (joinBlack)
                     _blackTeam.Add(new TeamedPlayer { PlayerID = others[i], PlayerName = PlayerName.Names[others[i]], CharacterIndex = 0 });
                 else
                     _whiteTeam.Add(new TeamedPlayer { PlayerID = others[i], PlayerName = PlayerName.Names[others[i]], CharacterIndex = 0 });
@@ -265,11 +265,11 @@ public class LobbyManager : NetworkBehaviour
     /// </summary>
     private void ConnectNewPlayer(ulong joinedId)
     {
-        bool whiteTeam = _whiteTeam.Count > _blackTeam.Count;
+        bool joinBlack = _whiteTeam.Count > _blackTeam.Count;
         if (_whiteTeam.Count == _blackTeam.Count)
-            whiteTeam = Random.Range(0, 2) == 0;
+            joinBlack = Random.Range(0, 2) == 0;
 
-        if (whiteTeam)
+        if (joinBlack)
             _blackTeam.Add(new TeamedPlayer { PlayerID = joinedId, PlayerName = PlayerName.Names[joinedId], CharacterIndex = 0 });
         else
             _whiteTeam.Add(new TeamedPlayer { PlayerID = joinedId, PlayerName = PlayerName.Names[joinedId], CharacterIndex = 0 });

@@ -38,24 +38,23 @@ public class MysticOrb : NetworkBehaviour, IRoundEphemeral
 
     public void Fire(PlayerControls source)
     {
-        float neared = float.PositiveInfinity;
+        float nearest = float.PositiveInfinity;
         Vector3 pos = Vector3.zero;
-        PlayerControls[] players = FindObjectsOfType<PlayerControls>();
-        foreach (var play in players)
+        foreach (var player in FindObjectsOfType<PlayerControls>())
         {
-            if (play.DamageLayer != source.DamageLayer)
+            if (player.DamageLayer != source.DamageLayer)
             {
-                float dist = (play.transform.position - transform.position).sqrMagnitude;
-                if (dist < neared)
+                float dist = (player.transform.position - transform.position).sqrMagnitude;
+                if (dist < nearest)
                 {
-                    neared = dist;
-                    pos = play.transform.position;
+                    nearest = dist;
+                    pos = player.transform.position;
                 }
             }
         }
 
         // With no enemy found, no bolt is made, but the orb is still despawned.
-        if (!float.IsInfinity(neared))
+        if (!float.IsInfinity(nearest))
         {
             // Only the yaw toward the target is kept, so the bolt travels level.
             MysticBolt obj = Instantiate(_projectile, transform.position, Quaternion.Euler(0, Quaternion.LookRotation(pos - transform.position, Vector3.up).eulerAngles.y, 0)).GetComponent<MysticBolt>();

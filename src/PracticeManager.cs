@@ -60,7 +60,7 @@ public class PracticeManager : NetworkBehaviour
 
         // Looks up the sender's current CameraTarget by owner id. First throws if that client owns
         // none, which stops the switch before anything is despawned.
-        var targetted = FindObjectsOfType<CameraTarget>().First((targetted) => targetted.OwnerClientId == parameters.Receive.SenderClientId);
+        var targetted = FindObjectsOfType<CameraTarget>().First((target) => target.OwnerClientId == parameters.Receive.SenderClientId);
         targetted.NetworkObject.Despawn();
         PlayerControls player = Instantiate(_characters[id], _spawn.position, _spawn.rotation).GetComponent<PlayerControls>();
         player.SpawnPoint = _spawn;
