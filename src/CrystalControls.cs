@@ -69,7 +69,7 @@ public class CrystalControls : PlayerControls
                 {
                     // Counters with a box one unit ahead and one unit up, passing 2 and 3 with the
                     // Parry chroma.
-                    IEnumerable<IDamageReciever> hit = Attack(transform.position + transform.forward + Vector3.up, new Vector3(2.5f, 3.5f, 3.5f), 2, Chroma.Parry, 3, null);
+                    Attack(transform.position + transform.forward + Vector3.up, new Vector3(2.5f, 3.5f, 3.5f), 2, Chroma.Parry, 3, null);
                     PlayParticlesRPC("ParryBlast", 1);
                 }
                 else if(State.StateName == "BarrierEquipping")

@@ -29,11 +29,10 @@ public class MusicManager : MonoBehaviour
 
     public void ChangeTrack(string trackName)
     {
-        AudioSource switchSource = _transitionSource;
         AudioSource currentSource = _currentSource;
         // Swapping the roles lets the old track fade out while the new clip, loaded from the Music
         // folder in Resources, starts at 0.1 and rises.
-        _currentSource = switchSource;
+        _currentSource = _transitionSource;
         _transitionSource = currentSource;
         _currentSource.volume = 0.1f;
         _currentSource.clip = Resources.Load<AudioClip>("Music/" + trackName);

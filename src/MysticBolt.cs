@@ -24,8 +24,7 @@ public class MysticBolt : NetworkBehaviour, IRoundEphemeral
     {
         if (IsServer)
         {
-            Collider[] cols = Physics.OverlapSphere(transform.position, _radius);
-            foreach (Collider nearby in cols)
+            foreach (Collider nearby in Physics.OverlapSphere(transform.position, _radius))
             {
                 if (nearby.TryGetComponent(out MysticBolt other))
                 {
