@@ -67,7 +67,7 @@ public class SparkControls : PlayerControls
   public override int MaxHealth => 11;
   public override string VisualsPath => "Spark";
   public override float SprintFalloff => 1.4f;
-  protected override void StateSetup() { State = new LoopedState($"Idle", true, 4.0f, 10, $"Idle"); }
+  protected override void StateSetup() { State = new LoopedState("Idle", true, 4.0f, 10, "Idle"); }
 
   /// <summary>
   /// Hits are ignored while Dead or Respawning and from sources on this fighter's DamageLayer.
@@ -90,10 +90,10 @@ public class SparkControls : PlayerControls
           // Stacking stagger adds the frames left on the current one, e.g. 2 remaining plus a new
           // 4 gives 6.
           if (State.StateName == "Stagger") { stagger += Mathf.FloorToInt((State.StateDuration - State.StateTime) / FrameTime); }
-          State = new PlayerState("Stagger", false, 1.0f, stagger, "StaggerStart", new LoopedState($"Idle", true, 4.0f, 10, $"Idle"));
+          State = new PlayerState("Stagger", false, 1.0f, stagger, "StaggerStart", new LoopedState("Idle", true, 4.0f, 10, "Idle"));
         }
         // Death runs Dead for 45 frames, Respawning for 12, then Idle.
-        if (Health.Value <= 0) { PlayParticlesRPC("Death",1); State = new DeathState("Dead", 0.0f, 45, "Death1", "Respawn", 0, new PlayerState("Respawning", false, 0.0f, 12, "Respawn1", new LoopedState($"Idle", true, 4.0f, 10, $"Idle"))); }
+        if (Health.Value <= 0) { PlayParticlesRPC("Death",1); State = new DeathState("Dead", 0.0f, 45, "Death1", "Respawn", 0, new PlayerState("Respawning", false, 0.0f, 12, "Respawn1", new LoopedState("Idle", true, 4.0f, 10, "Idle"))); }
       }
     }
   }
@@ -110,9 +110,9 @@ public class SparkControls : PlayerControls
     {
       switch (attackChroma)
       {
-        case Chroma.Quick: PlayParticlesRPC("Quick",10); State = new MeleeState("QuickAttacking", Chroma.Quick, 1.0f, 1, new Vector3(1.5f, 2.0f, 2.0f), 1, 1, "QuickWindup", "QuickSuccess", 10, new PlayerState("AttackEnd", false, 2.0f, 2, "Quick1", new LoopedState($"Idle", true, 4.0f, 10, $"Idle"))); break;
-        case Chroma.Heavy: PlayParticlesRPC("Heavy",10); State = new MeleeState("HeavyAttacking", Chroma.Heavy, 1.0f, 3, new Vector3(1.5f, 2.0f, 3.0f), 2, 4, "HeavyWindup1", "HeavySuccess", 10, new PlayerState("AttackEnd", false, 2.0f, 3, "Heavy1", new LoopedState($"Idle", true, 4.0f, 10, $"Idle"))); break;
-        case Chroma.Parry: PlayParticlesRPC("Parry",1); State = new PlayerState("Parrying", Chroma.Parry, 1.0f, 4, "Parry1", new LoopedState($"Idle", true, 4.0f, 10, $"Idle")); break;
+        case Chroma.Quick: PlayParticlesRPC("Quick",10); State = new MeleeState("QuickAttacking", Chroma.Quick, 1.0f, 1, new Vector3(1.5f, 2.0f, 2.0f), 1, 1, "QuickWindup", "QuickSuccess", 10, new PlayerState("AttackEnd", false, 2.0f, 2, "Quick1", new LoopedState("Idle", true, 4.0f, 10, "Idle"))); break;
+        case Chroma.Heavy: PlayParticlesRPC("Heavy",10); State = new MeleeState("HeavyAttacking", Chroma.Heavy, 1.0f, 3, new Vector3(1.5f, 2.0f, 3.0f), 2, 4, "HeavyWindup1", "HeavySuccess", 10, new PlayerState("AttackEnd", false, 2.0f, 3, "Heavy1", new LoopedState("Idle", true, 4.0f, 10, "Idle"))); break;
+        case Chroma.Parry: PlayParticlesRPC("Parry",1); State = new PlayerState("Parrying", Chroma.Parry, 1.0f, 4, "Parry1", new LoopedState("Idle", true, 4.0f, 10, "Idle")); break;
       }
     }
   }
@@ -131,7 +131,7 @@ public class SparkControls : PlayerControls
         // The recovery keeps the current speed, then resumes the very state object the sweep
         // interrupted, such as the running sprint.
         case Chroma.Quick: PlayParticlesRPC("Sweep",5); State = new SweepState("SweepAttacking", Chroma.Quick, 2, new Vector3(1.5f, 2.0f, 2.0f), 1, 1, MoveVector, "Sweep1", "SweepSuccess", 1, new PreserveState("AttackEnd", false, State.MoveSpeed, 1, "SweepOut", State)); break;
-        case Chroma.Heavy: PlayParticlesRPC("SlamAura",1);  PlayParticlesRPC("SlamFist",10); State = new SlamState("SlamAttacking", Chroma.Heavy, 1.0f, 4, new Vector3(1.5f, 2.0f, 4.0f), 2, 4, 0.55f, "SlamWindup1", "SlamSuccess", 1, new PlayerState("AttackEnd", false, 2.0f, 4, "Slam1", new LoopedState($"Idle", true, 4.0f, 10, $"Idle"))); break;
+        case Chroma.Heavy: PlayParticlesRPC("SlamAura",1);  PlayParticlesRPC("SlamFist",10); State = new SlamState("SlamAttacking", Chroma.Heavy, 1.0f, 4, new Vector3(1.5f, 2.0f, 4.0f), 2, 4, 0.55f, "SlamWindup1", "SlamSuccess", 1, new PlayerState("AttackEnd", false, 2.0f, 4, "Slam1", new LoopedState("Idle", true, 4.0f, 10, "Idle"))); break;
         case Chroma.Parry: PlayParticlesRPC("Backflip",0); State = new DashState("Backflipping", Chroma.Parry, 0.0f, 4, -8.0f, 0.6f, "Backflip1", new PlayerState("BackflipRecover", false, 2.0f, 2, "BackflipStop1", new LoopedState("Idle", true, 4.0f, 10, "Idle"))); break;
       }
     }
@@ -170,7 +170,7 @@ public class SparkControls : PlayerControls
   { 
     if (State.StateName == "Walking" || State.StateName == "Sprinting")
     {
-      if (moveDir == Vector2.zero) { State = new LoopedState($"Idle", true, 4.0f, 10, $"Idle"); }
+      if (moveDir == Vector2.zero) { State = new LoopedState("Idle", true, 4.0f, 10, "Idle"); }
       // Footsteps play when the animation clock is about to pass 0.4, for sprinting or either step
       // animation.
       if (State.AnimationTime <= 0.4f && State.AnimationTime + Time.fixedDeltaTime > 0.4f)  /* This is supposed to setup footsteps during walking, alternating between them as the fact they're the only ones works.*/ 
