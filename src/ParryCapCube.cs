@@ -1,7 +1,7 @@
 /*
  * Reacts to hits on a capture cube once AtBottom is true. A Heavy hit destroys it, a Quick hit
  * makes it strike back at everything in a box around it, and other chromas do nothing. The
- * particle effects play on the other peers through RPCs.
+ * particle effects play on every peer through RPCs.
  */
 using System.Collections.Generic;
 using Unity.Netcode;

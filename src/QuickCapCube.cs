@@ -2,7 +2,7 @@
  * Turns a capture cube into a hazard that pulses Quick damage at everything in a box around it on
  * a repeating timer. This runs only on the server, and only while AtBottom is true. A Parry hit
  * from outside the pillar's damage layer destroys the cube. Pulse and destruction effects are
- * shown on the other peers through RPCs.
+ * shown on every peer through RPCs.
  */
 using System.Collections.Generic;
 using Unity.Netcode;
